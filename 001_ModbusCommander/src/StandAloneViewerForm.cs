@@ -94,6 +94,8 @@ namespace ModbusCommander
 		/// <param name="groups">The groups to display on the form</param>
 		public StandAloneViewerForm(string name, IList<ViewGroup> groups)
 		{
+			InitializeComponent();
+
 			// Set tab view name
 			Text = name;
 			Changed = false;

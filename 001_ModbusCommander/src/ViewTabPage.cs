@@ -130,7 +130,7 @@ namespace ModbusCommander
 
 				// If the last view was an expression, its encoder is still passed on, but the
 				// address defaults stay at 0, 1 and 3.
-				encoder = lastViewAdded.Encoder;
+				encoder = (GenericViewEncoder)lastViewAdded.Encoder.Clone();
 			}
 
 			// Choose from last view added for defaults

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using ModbusCommander;
 using ModbusCommander.Plugins;
-using ModbusCommanderWattsOn2Plugin;
 
 namespace ModbusCommanderFenvatecDeviceAdvancedPlugin
 {

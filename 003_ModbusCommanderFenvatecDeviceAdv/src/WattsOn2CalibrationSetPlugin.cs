@@ -5,7 +5,6 @@ using ModbusCommander;
 using ModbusCommander.Plugins;
 using System.Windows.Forms.VisualStyles;
 using System.Reflection;
-using ModbusCommanderWattsOn2Plugin;
 
 namespace ModbusCommanderFenvatecDeviceAdvancedPlugin
 {

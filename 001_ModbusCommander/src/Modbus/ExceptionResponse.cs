@@ -25,6 +25,16 @@ namespace ModbusCommander.Modbus
             // The cast makes visitors use their GenericExceptionResponse overload.
             visitor.Visit((GenericExceptionResponse)this);
         }
+
+        /// <summary>
+        /// ModbusException takes its message from here, e.g. "Illegal data address (Modbus
+        /// exception code 02)".
+        /// </summary>
+        public override string ToString()
+        {
+            string name = ((ModbusExceptionCodes)ExceptionCode).ToString().Replace('_', ' ').ToLowerInvariant();
+            return char.ToUpperInvariant(name[0]) + name.Substring(1) + " (Modbus exception code " + ExceptionCode.ToString("X2") + ")";
+        }
     }
 
     public class ModbusException : Exception

@@ -1,4 +1,3 @@
-using ModbusCommander.Plugins.Miscellaneous;
 
 namespace ModbusCommander.Modbus
 {

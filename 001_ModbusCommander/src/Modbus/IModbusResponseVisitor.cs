@@ -1,4 +1,3 @@
-using ModbusCommander.Plugins.Miscellaneous;
 using System.Collections.Generic;
 
 namespace ModbusCommander.Modbus

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Modbus.Data;
 using Modbus.Message;
 
 namespace ModbusCommander.Modbus

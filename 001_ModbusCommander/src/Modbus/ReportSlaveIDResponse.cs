@@ -75,8 +75,8 @@ namespace ModbusCommander.Modbus
 					throw new System.FormatException(string.Format("Message payload ({0} bytes) must match the payload byte count ({1} bytes)", frame.Length - 3, payloadByteCount));
 
 				payload = new byte[payloadByteCount];
-				// Stops copying two bytes before the end of the frame.
-				int end = Math.Min(frame.Length - 2, payloadByteCount + 3);
+				// Copies the payload that the byte count gives.
+				int end = Math.Min(frame.Length, payloadByteCount + 3);
 				for (int i = 3; i < end; ++i)
 					payload[i-3] = frame[i];
 			}

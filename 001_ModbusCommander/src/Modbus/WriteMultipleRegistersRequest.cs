@@ -1,6 +1,5 @@
 using System;
 using Modbus;
-using Modbus.Utility;
 using System.Numerics;
 
 namespace ModbusCommander.Modbus

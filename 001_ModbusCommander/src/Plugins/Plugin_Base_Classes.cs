@@ -40,7 +40,7 @@ namespace ModbusCommander.Plugins {
         void Evaluate(FunctionArgs args);
     }
 
-    public interface IPluginOperation {
+    public interface IPluginOperation : System.IComparable<IPluginOperation>, System.IComparable {
         Bitmap Icon { get; }
         string Name { get; }
         Keys ShortcutKeys { get; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using GenericViewEncoder;
+using static ModbusCommander.GenericViewEncoder;
 using System.ComponentModel;
 using System.Drawing.Design;
 

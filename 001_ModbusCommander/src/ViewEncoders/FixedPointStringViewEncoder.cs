@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Numerics;
-using GenericViewEncoder;
+using static ModbusCommander.GenericViewEncoder;
 using System.ComponentModel;
 using System.Globalization;
 

@@ -171,7 +171,7 @@ namespace ModbusCommander.ViewEncoders
                     string div = Extensions.EngineeringPrefixDividers[i];
                     if (units.Trim().StartsWith(div))
                     {
-                        step -= i * 3;
+                        step -= (i + 1) * 3;
                         units = units.Remove(units.IndexOf(div), 1);
                         matchedFirst = true;
                         break;

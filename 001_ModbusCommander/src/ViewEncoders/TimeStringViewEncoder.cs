@@ -2,7 +2,7 @@ using System;
 using System.Numerics;
 using System.Runtime.Serialization;
 using System.Text;
-using GenericViewEncoder;
+using static ModbusCommander.GenericViewEncoder;
 
 namespace ModbusCommander.ViewEncoders
 {

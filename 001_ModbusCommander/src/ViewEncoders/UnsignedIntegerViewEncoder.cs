@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using GenericViewEncoder;
+using static ModbusCommander.GenericViewEncoder;
 
 namespace ModbusCommander.ViewEncoders
 { 

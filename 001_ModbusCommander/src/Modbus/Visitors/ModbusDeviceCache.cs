@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ModbusCommander.Plugins.Miscellaneous;
 
 namespace ModbusCommander.Modbus.Visitors
 {

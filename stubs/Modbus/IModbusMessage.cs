@@ -1,0 +1,22 @@
+// Stand-in for the Modbus master library the program was built against (no registry serves it):
+// a message that ModbusMaster.ExecuteCustomMessage sends or builds from a reply.
+namespace Modbus.Message
+{
+	public interface IModbusMessage
+	{
+		byte FunctionCode { get; set; }
+		byte SlaveAddress { get; set; }
+
+		/// <summary>
+		/// The slave address followed by the protocol data unit.
+		/// </summary>
+		byte[] MessageFrame { get; }
+		byte[] ProtocolDataUnit { get; }
+		ushort TransactionId { get; set; }
+
+		/// <summary>
+		/// Reads the message from a frame of the slave address and the protocol data unit.
+		/// </summary>
+		void Initialize(byte[] frame);
+	}
+}
