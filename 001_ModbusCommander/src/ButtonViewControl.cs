@@ -13,13 +13,7 @@ namespace ModbusCommander
 
         public ButtonViewControl()
         {
-            auxilliaryControl = new wyDay.Controls.SplitButton();
-            auxilliaryControl.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            auxilliaryControl.Location = new Point(123, 1);
-            auxilliaryControl.Size = new Size(90, 24);
-            auxilliaryControl.UseVisualStyleBackColor = true;
-            Controls.Add(auxilliaryControl);
-            Controls.SetChildIndex(auxilliaryControl, 0);
+            InitializeComponent();
 
             // The button can be dragged too; ControlMover drops the click that ends a drag.
             DragPoints.Add(auxilliaryControl);
@@ -38,6 +32,32 @@ namespace ModbusCommander
         public override void UpdateData(ViewState state, object data)
         {
             auxilliaryControl.Enabled = state != ViewState.STALE_DATA;
+        }
+
+        private void InitializeComponent()
+        {
+            this.auxilliaryControl = new wyDay.Controls.SplitButton();
+            this.SuspendLayout();
+            // 
+            // auxilliaryControl
+            // 
+            this.auxilliaryControl.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.auxilliaryControl.Location = new System.Drawing.Point(123, 1);
+            this.auxilliaryControl.Name = "auxilliaryControl";
+            this.auxilliaryControl.Size = new System.Drawing.Size(90, 24);
+            this.auxilliaryControl.TabIndex = 4;
+            this.auxilliaryControl.UseVisualStyleBackColor = true;
+            // 
+            // ButtonViewControl
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.auxilliaryControl);
+            this.Margin = new System.Windows.Forms.Padding(4);
+            this.Name = "ButtonViewControl";
+            this.Controls.SetChildIndex(this.auxilliaryControl, 0);
+            this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }

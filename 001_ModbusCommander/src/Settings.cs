@@ -56,6 +56,7 @@ namespace ModbusCommander
             okButton.DialogResult = DialogResult.None;
             okButton.Click += (s, e) => Apply();
             AcceptButton = okButton;
+            StartPosition = FormStartPosition.CenterScreen;
             Text = "Settings";
 
             SettingsFile settings = SettingsFile.Instance;

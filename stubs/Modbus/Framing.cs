@@ -148,7 +148,8 @@ namespace Modbus.IO
 				catch (IOException e)
 				{
 					SocketException socket = e.InnerException as SocketException;
-					if (socket != null && socket.SocketErrorCode == SocketError.TimedOut)
+					// Mono reports a receive timeout as WouldBlock.
+					if (socket != null && (socket.SocketErrorCode == SocketError.TimedOut || socket.SocketErrorCode == SocketError.WouldBlock))
 						throw new TimeoutException("The device did not answer in time.", e);
 					throw;
 				}
