@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using ModbusCommander.ViewEncoders;
+using Xunit;
+
+namespace ModbusCommander.Tests
+{
+    /// <summary>
+    /// The main window's polling and write path against the device stand-in.
+    /// </summary>
+    public class PollingTests
+    {
+        [Fact]
+        public void ViewsShowTheDeviceRegistersAndFollowThem()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[5] = 1234;
+                FixedViewForm form = session.Open(Session.Register(5, new SignedDecimalStringViewEncoder()));
+                ViewControl view = Session.ControlOf(form, 0);
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "1,234");
+
+                session.Device.HoldingRegisters[5] = 42;
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "42");
+            }
+        }
+
+        [Fact]
+        public void ADeviceExceptionShowsOnTheViewsOfThoseRegistersOnly()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[1] = 7;
+                FixedViewForm form = session.Open(Session.Register(1, new SignedDecimalStringViewEncoder()), Session.Register(2000, new SignedDecimalStringViewEncoder()));
+                Ui.WaitFor(() => Session.ErrorOf(Session.ControlOf(form, 1)), e => e == "Illegal data address (Modbus exception code 02)");
+                Assert.Equal("7", Session.TextOf(Session.ControlOf(form, 0)));
+                Assert.Equal("", Session.ErrorOf(Session.ControlOf(form, 0)));
+            }
+        }
+
+        [Fact]
+        public void ATimeoutShowsOnTheViewsUntilTheDeviceAnswers()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[3] = 9;
+                Ui.Run(() => SettingsFile.Instance.ModbusAddress = 7);
+                FixedViewForm form = session.Open(Session.Register(3, new SignedDecimalStringViewEncoder()));
+                ViewControl view = Session.ControlOf(form, 0);
+                Ui.WaitFor(() => Session.ErrorOf(view), e => e == "The device did not answer in time.");
+
+                Ui.Run(() => SettingsFile.Instance.ModbusAddress = 1);
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "9");
+                Assert.Equal("", Session.ErrorOf(view));
+            }
+        }
+
+        [Fact]
+        public void PausingStopsPolling()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[4] = 1;
+                FixedViewForm form = session.Open(Session.Register(4, new SignedDecimalStringViewEncoder()));
+                ViewControl view = Session.ControlOf(form, 0);
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "1");
+
+                Ui.Run(() => session.Main.SetPaused(true));
+                System.Threading.Thread.Sleep(1500);
+                session.Device.HoldingRegisters[4] = 2;
+                System.Threading.Thread.Sleep(2500);
+                Assert.Equal("1", Session.TextOf(view));
+
+                Ui.Run(() => session.Main.SetPaused(false));
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "2");
+            }
+        }
+
+        [Fact]
+        public void EditsAreWrittenWithTheRequestOfTheirRegisters()
+        {
+            using (Session session = new Session())
+            {
+                ButtonViewEncoder button = new ButtonViewEncoder();
+                button.Value = 300;
+                FixedViewForm form = session.Open(Session.Register(10, new BooleanViewEncoder(), 1, RegisterType.Coil), Session.Register(20, button));
+
+                Ui.Run(() => Session.ControlOf(form, 0).Controls.OfType<CheckBox>().First().Checked = true);
+                Ui.WaitFor(() => session.Device.Coils[10], c => c);
+
+                Ui.Run(() => Session.ControlOf(form, 1).Controls.OfType<Button>().First().PerformClick());
+                Ui.WaitFor(() => session.Device.HoldingRegisters[20], v => v == 300);
+            }
+        }
+
+        [Fact]
+        public void AValueThatDoesNotEncodeOrAWriteTheDeviceRefusesShowsOnTheView()
+        {
+            using (Session session = new Session())
+            {
+                FixedViewForm form = session.Open(Session.Register(6, new SignedDecimalStringViewEncoder()), Session.Register(3000, new ButtonViewEncoder()));
+                ViewControl text = Session.ControlOf(form, 0);
+                Ui.WaitFor(() => Session.TextOf(text), t => t == "0");
+                Ui.Run(() =>
+                {
+                    TextBox box = text.Controls.OfType<TextBox>().First();
+                    box.Text = "abc";
+                    // Leaving the box commits the edit, as pressing Return does.
+                    typeof(Control).GetMethod("OnLostFocus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+                });
+                Assert.NotEqual("", Session.ErrorOf(text));
+
+                ViewControl refused = Session.ControlOf(form, 1);
+                Ui.Run(() => refused.Controls.OfType<Button>().First().PerformClick());
+                Ui.WaitFor(() => Session.ErrorOf(refused), e => e == "Illegal data address (Modbus exception code 02)");
+                Assert.Equal(0, session.Device.HoldingRegisters[6]);
+            }
+        }
+
+        [Fact]
+        public void TheBlockListFollowsThePolledBlocks()
+        {
+            using (Session session = new Session())
+            {
+                FixedViewForm form = session.Open(Session.Register(0, new SignedDecimalStringViewEncoder(), 2), Session.Register(2, new SignedDecimalStringViewEncoder()), Session.Register(2000, new SignedDecimalStringViewEncoder()));
+                Func<string> rows = session.BlockList();
+                Ui.WaitFor(rows, r => r == "Holding Registers [0x0000 to 0x0002] ok; Holding Register [0x07D0] failed: Illegal data address (Modbus exception code 02)");
+
+                Ui.Run(() => ((ViewTabPage)form.Controls.OfType<TabControl>().First().TabPages[0]).Views.RemoveAt(2));
+                Ui.WaitFor(rows, r => r == "Holding Registers [0x0000 to 0x0002] ok");
+            }
+        }
+
+        [Fact]
+        public void ALockedFormReadsItsOptimizationBlocksInBlocksOfAtMost125()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[200] = 5;
+                LockedViewForm form = Ui.Run(() =>
+                {
+                    LockedViewForm locked = new LockedViewForm();
+                    ViewGroup group = new ViewGroup("Group 1");
+                    group.Views.Add(Session.Register(200, new SignedDecimalStringViewEncoder()));
+                    locked.ViewGroups.Add(group);
+                    locked.OptimizationBlocks.Add(new RegisterBlockDefinition(0, 300, RegisterType.HoldingRegister));
+                    session.Main.AddWindow(locked);
+                    return locked;
+                });
+                Ui.WaitFor(() => Session.TextOf(Session.ControlOf(form, 0)), t => t == "5");
+                Ui.WaitFor(session.BlockList(), r => r == "Holding Registers [0x0000 to 0x007C] ok; Holding Registers [0x007D to 0x00F9] ok; Holding Registers [0x00FA to 0x012B] ok");
+            }
+        }
+
+        [Theory]
+        [InlineData(SettingsFile.ModbusSerialProtocol.RTU)]
+        [InlineData(SettingsFile.ModbusSerialProtocol.ASCII)]
+        public void ViewsPollAndWriteOverASerialLine(SettingsFile.ModbusSerialProtocol protocol)
+        {
+            using (PtyPair pty = new PtyPair())
+            using (Session session = new Session())
+            {
+                ModbusDevice.ModbusDevice device = new ModbusDevice.ModbusDevice(1, 100);
+                device.StartSerial(pty.DeviceEnd, 9600, protocol == SettingsFile.ModbusSerialProtocol.ASCII);
+                try
+                {
+                    device.HoldingRegisters[8] = 88;
+                    Ui.Run(() =>
+                    {
+                        SettingsFile.Instance.Mode = SettingsFile.CommunicationMode.Serial;
+                        SettingsFile.Instance.Serial = new SettingsFile.SerialSettings() { Port = pty.ProgramEnd, Protocol = protocol, BaudRate = 9600, StopBits = System.IO.Ports.StopBits.One };
+                    });
+                    FixedViewForm form = session.Open(Session.Register(8, new SignedDecimalStringViewEncoder()), Session.Register(9, new ButtonViewEncoder()));
+                    Ui.WaitFor(() => Session.TextOf(Session.ControlOf(form, 0)), t => t == "88");
+                    Ui.Run(() => Session.ControlOf(form, 1).Controls.OfType<Button>().First().PerformClick());
+                    Ui.WaitFor(() => device.HoldingRegisters[9], v => v == 1);
+                }
+                finally
+                {
+                    device.Stop();
+                }
+            }
+        }
+    }
+}
