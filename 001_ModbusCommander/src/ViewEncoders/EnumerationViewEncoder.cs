@@ -11,7 +11,7 @@ namespace ModbusCommander.ViewEncoders
     /// text back as its value. A value with no text is shown as the number.
     /// </summary>
     [DataContract]
-    [FriendlyName("Enumeration (Drop-down List)")]
+    [FriendlyName("Enumeration (By Value)")]
     public class EnumerationViewEncoder : ViewEncoder<string>
     {
         private static ViewEncoder<int> integerEncoder = new IntegerViewEncoder();
