@@ -15,14 +15,18 @@ namespace ModbusCommander
 
         public AddExpressionViewBox(ExpressionView view)
         {
+            // The label's row goes above the expression's.
+            foreach (Control control in Controls)
+                if (!(control is Button))
+                    control.Top += 28;
+            expressionTextBox.Height -= 28;
             labelTextBox.Location = new Point(8, 8);
             labelTextBox.Size = new Size(376, 20);
             labelTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Controls.Add(labelTextBox);
-            expressionTextBox.Top += 28;
-            expressionTextBox.Height -= 28;
+            AddCaption(labelTextBox, "Label");
             okButton.Text = "Add";
-            Text = "Add Expression View: Label, Expression";
+            Text = "Add Expression View";
 
             this.view = view;
             labelTextBox.Text = view.Label;

@@ -21,9 +21,24 @@ namespace ModbusCommander
         {
             expressionTextBox.Multiline = true;
             okButton = LayOutDialog(expressionTextBox, new Size(376, 80));
+            AddCaption(expressionTextBox, "Expression");
             AcceptButton = okButton;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             Text = "Edit Expression";
+        }
+
+        /// <summary>
+        /// Narrows the field to make room for its caption on the left.
+        /// </summary>
+        protected void AddCaption(Control field, string caption)
+        {
+            Label label = new Label();
+            label.AutoSize = true;
+            label.Location = new Point(8, field.Top + 3);
+            label.Text = caption;
+            field.Left += 72;
+            field.Width -= 72;
+            Controls.Add(label);
         }
     }
 }

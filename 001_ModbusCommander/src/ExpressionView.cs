@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
 using ModbusCommander.Plugins;
 
 namespace ModbusCommander
@@ -77,9 +78,14 @@ namespace ModbusCommander
             return blocks.ToArray();
         }
 
+        /// <summary>
+        /// Addresses may be written in hexadecimal, as the program shows them; NCalc reads decimal
+        /// numbers only, so "0x10" is given to it as "16".
+        /// </summary>
         private object Evaluate(Func<RegisterBlockDefinition, ushort[]> read)
         {
-            NCalc.Expression expression = new NCalc.Expression(Expression);
+            string text = Regex.Replace(Expression, @"\b0[xX]([0-9A-Fa-f]+)\b", m => Convert.ToInt64(m.Groups[1].Value, 16).ToString());
+            NCalc.Expression expression = new NCalc.Expression(text);
             expression.EvaluateFunction += (name, args) =>
             {
                 foreach (Type type in GenericViewEncoder.AvailableTypes)

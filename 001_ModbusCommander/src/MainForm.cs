@@ -306,6 +306,12 @@ namespace ModbusCommander
             blocksForm.UpdateBlocks(new RegisterBlockDefinitionCollection(poll.Requests.OfType<ReadRequest>().Select(r => r.Definition)));
             if (poll.Requests.Count > 0)
                 poller.RunWorkerAsync(poll);
+            else
+            {
+                // Views that read nothing, such as constant expressions, still get their values.
+                foreach (FixedViewForm form in PolledForms())
+                    form.UpdateData(new DataBlockCollection());
+            }
         }
 
         /// <summary>

@@ -19,13 +19,13 @@ namespace ModbusCommander.Tests
         internal static void Answer<T>(Action open, Action<T> fill, DialogResult press = DialogResult.OK) where T : Form
         {
             Ui.Begin(open);
-            T dialog = Ui.WaitFor(() => Application.OpenForms.OfType<T>().FirstOrDefault(), d => d != null);
+            T dialog = Ui.WaitFor(() => Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Visible), d => d != null);
             Ui.Run(() =>
             {
                 fill(dialog);
                 AllControls(dialog).OfType<Button>().First(b => b.DialogResult == press).PerformClick();
             });
-            Ui.WaitFor(() => Application.OpenForms.OfType<T>().Any(), stillOpen => !stillOpen);
+            Ui.WaitFor(() => dialog.Visible, visible => !visible);
         }
 
         internal static IEnumerable<Control> AllControls(Control parent)
