@@ -18,6 +18,7 @@ namespace ModbusCommander.Tests
         [Fact]
         public void ItShowsWritesAndReportsTheDeviceThroughItsDelegate()
         {
+            SettingsFile.Instance.ModbusAddressFormat = new ModbusAddressFormat(ModbusAddressFormat.FormatType.Hexadecimal, false);
             ModbusDevice.ModbusDevice device = new ModbusDevice.ModbusDevice(1, 1000);
             int port = device.StartTcp(0);
             ModbusMaster master = ModbusMaster.CreateTcp(new TcpClient("127.0.0.1", port));
