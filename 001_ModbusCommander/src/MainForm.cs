@@ -56,6 +56,8 @@ namespace ModbusCommander
 
         public MainForm()
         {
+            // Settings saved by an earlier version of the program are carried over.
+            VersionedFile.Exists(SettingsFile.Name);
             SettingsFile.Load();
             InitializeComponent();
             pollTimer.Interval = 1000;

@@ -35,6 +35,34 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void AWorkspaceThatDoesNotLoadGivesACrashReportAndARestartOffer()
+        {
+            string report = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "ModbusCommander", "ModbusCommander", "1.0.0", "LastCrashReport.txt");
+            string workspace = Path.GetTempFileName();
+            File.WriteAllText(workspace, "not a workspace");
+            File.Delete(report);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "ModbusCommander.exe " + workspace);
+            start.WorkingDirectory = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
+            start.UseShellExecute = false;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(start))
+            {
+                try
+                {
+                    Ui.WaitFor(() => File.Exists(report), exists => exists, 30);
+                    // The program waits for the answer to its restart offer.
+                    Assert.False(process.WaitForExit(2000));
+                    Assert.StartsWith("There was an error deserializing the object of type ModbusCommander.SaveFile.", File.ReadAllText(report));
+                }
+                finally
+                {
+                    process.Kill();
+                    File.Delete(workspace);
+                }
+            }
+        }
+
+        [Fact]
         public void AnUnknownCommandIsReportedWithoutAWindow()
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "ModbusCommander.exe nosuchcommand");

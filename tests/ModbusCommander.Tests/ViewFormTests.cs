@@ -104,6 +104,25 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void AViewFileSavesAndLoadsATabsViews()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                ViewFile file = new ViewFile();
+                file.Views = new List<View> { Session.Register(7, new FixedPointStringViewEncoder(3), 2), new ExpressionView("uint(7) / 2", new Point(0, 30), new DynamicViewEncoder(), "Half") };
+                ViewFile.Save(path, file);
+                List<View> views = ViewFile.Load(path).Views;
+                Assert.Equal(new object[] { new RegisterBlockDefinition(7, 2, 3), 3, "uint(7) / 2", new Point(0, 30) },
+                    new object[] { ((RegisterView)views[0]).Register, ((FixedPointStringViewEncoder)views[0].Encoder).DecimalPlaces, ((ExpressionView)views[1]).Expression, views[1].GetScaledLocation(1, 1) });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void TheToolBarAddsRegisterViewsEachBelowTheLastAtItsNextAddress()
         {
             using (Session session = new Session())
