@@ -148,7 +148,10 @@ namespace ModbusCommander.Tests
                 {
                     Assert.Equal("0x0003", dialog.Controls.Find("addressTextBox", true)[0].Text);
                     ((TextBox)dialog.Controls.Find("labelTextBox", true)[0]).Text = "Answer";
+                    ((CheckBox)dialog.Controls.Find("writableCheckBox", true)[0]).Checked = false;
                 });
+                // The new view takes the last one's format as a copy: the last stays editable.
+                Assert.Equal(new[] { false, true }, Ui.Run(() => Tab(form).Views.Select(v => v.Encoder.ReadOnly).ToArray()));
 
                 RegisterView added = (RegisterView)Ui.Run(() => Tab(form).Views[1]);
                 Assert.Equal(new object[] { "Answer", new RegisterBlockDefinition(3, 2, 3), typeof(HexadecimalStringViewEncoder), 2 },
