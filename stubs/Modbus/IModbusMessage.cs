@@ -4,15 +4,8 @@ namespace Modbus.Message
 {
 	public interface IModbusMessage
 	{
-		byte FunctionCode { get; set; }
 		byte SlaveAddress { get; set; }
-
-		/// <summary>
-		/// The slave address followed by the protocol data unit.
-		/// </summary>
-		byte[] MessageFrame { get; }
 		byte[] ProtocolDataUnit { get; }
-		ushort TransactionId { get; set; }
 
 		/// <summary>
 		/// Reads the message from a frame of the slave address and the protocol data unit.

@@ -38,7 +38,8 @@ namespace Modbus.Device
 			this.mode = mode;
 			this.connection = connection;
 			this.serialPort = serialPort;
-			Timeout = 1000;
+			// Milliseconds to wait for each part of a reply.
+			stream.ReadTimeout = 1000;
 		}
 
 		public static ModbusMaster CreateTcp(TcpClient client)
@@ -54,15 +55,6 @@ namespace Modbus.Device
 		public static ModbusMaster CreateAscii(SerialPort port)
 		{
 			return new ModbusMaster(port.BaseStream, FrameMode.Ascii, port, port);
-		}
-
-		/// <summary>
-		/// Milliseconds to wait for each part of a reply.
-		/// </summary>
-		public int Timeout
-		{
-			get { return stream.ReadTimeout; }
-			set { stream.ReadTimeout = value; }
 		}
 
 		public bool[] ReadCoils(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
