@@ -20,8 +20,8 @@ namespace ModbusCommander
         private ToolStripTextBox editWidthTextBox;
         private System.ComponentModel.IContainer components = null;
         /// <summary>
-        /// Set while UpdateData writes a polled value into the list, so the TextChanged handler
-        /// does not encode it back as a user edit.
+        /// Set while UpdateData writes a polled value into the list, so the SelectedIndexChanged
+        /// handler does not encode it back as a user edit.
         /// </summary>
         private bool changing = false;
         private ComboBox auxilliaryControl;
@@ -31,9 +31,9 @@ namespace ModbusCommander
             InitializeComponent();
             AddMenuItems(menuItems);
 
-            // Any text change marks the view as being edited, even a polled one. Only changes made
-            // outside UpdateData are encoded.
-            auxilliaryControl.TextChanged += (s, e) => {
+            // Any change of the chosen item marks the view as being edited, even a polled one.
+            // Only changes made outside UpdateData are encoded.
+            auxilliaryControl.SelectedIndexChanged += (s, e) => {
                 State = ViewState.EDITING;
                 if (!changing)
                     EncodeRegisterChange(auxilliaryControl.Text);

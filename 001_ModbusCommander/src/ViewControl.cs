@@ -358,9 +358,24 @@ namespace ModbusCommander {
         #region Auto-generated code
         protected override void Dispose(bool disposing) {
             if (disposing && (components != null)) {
+                DisposeDropDowns(contextMenu.Items);
                 components.Dispose();
             }
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Mono's menu items leave their drop-downs undisposed, and a text box in one that is
+        /// finalized instead aborts the program.
+        /// </summary>
+        private static void DisposeDropDowns(ToolStripItemCollection items) {
+            foreach (ToolStripItem item in items) {
+                ToolStripDropDownItem dropDownItem = item as ToolStripDropDownItem;
+                if (dropDownItem != null && dropDownItem.HasDropDownItems) {
+                    DisposeDropDowns(dropDownItem.DropDownItems);
+                    dropDownItem.DropDown.Dispose();
+                }
+            }
         }
         private void InitializeComponent() {
             this.components = new System.ComponentModel.Container();

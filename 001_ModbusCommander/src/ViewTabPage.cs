@@ -131,6 +131,14 @@ namespace ModbusCommander
 				// If the last view was an expression, its encoder is still passed on, but the
 				// address defaults stay at 0, 1 and 3.
 				encoder = (GenericViewEncoder)lastViewAdded.Encoder.Clone();
+
+				// The clone is shallow, so the new view gets its own copy of the texts.
+				EnumerationStringViewEncoder list = encoder as EnumerationStringViewEncoder;
+				if (list != null)
+					list.TextCodes = new List<string>(list.TextCodes);
+				EnumerationViewEncoder keyed = encoder as EnumerationViewEncoder;
+				if (keyed != null)
+					keyed.TextCodes = new Dictionary<int, string>(keyed.TextCodes);
 			}
 
 			// Choose from last view added for defaults
@@ -339,6 +347,7 @@ namespace ModbusCommander
 					ViewControl vc = viewControls[e.NewIndex];
 					viewControls.RemoveAt(e.NewIndex);
 					Controls.Remove(vc);
+					vc.Dispose();
 					break;
 				case ListChangedType.ItemMoved:
 					ViewControl vmc = viewControls[e.OldIndex];
@@ -351,7 +360,10 @@ namespace ModbusCommander
 					// Reset rebuilds every control through the ItemAdded path, which reattaches
 					// handlers and raises DefinitionChanged once per view.
 					foreach (ViewControl vrc in viewControls)
+					{
 						Controls.Remove(vrc);
+						vrc.Dispose();
+					}
 				
 					viewControls.Clear();
 

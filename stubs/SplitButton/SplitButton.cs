@@ -21,11 +21,15 @@ namespace wyDay.Controls
 			base.OnMouseDown(e);
 		}
 
+		/// <summary>
+		/// Raised after the button's own handling, which clicks it: a handler that releases the
+		/// mouse capture first would make the button drop the click.
+		/// </summary>
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			base.OnMouseUp(e);
 			if (SplitButtonMouseUp != null)
 				SplitButtonMouseUp(this, e);
-			base.OnMouseUp(e);
 		}
 
 		protected override void OnClick(System.EventArgs e)

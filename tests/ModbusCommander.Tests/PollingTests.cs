@@ -153,6 +153,28 @@ namespace ModbusCommander.Tests
             }
         }
 
+        [Fact]
+        public void ChoosingAnItemOfADropDownWritesItOnce()
+        {
+            using (Session session = new Session())
+            {
+                EnumerationViewEncoder logging = new EnumerationViewEncoder();
+                logging.TextCodes = new System.Collections.Generic.Dictionary<int, string> { { 0, "Off" }, { 1, "On" } };
+                FixedViewForm form = session.Open(Session.Register(4, logging));
+                int writes = 0;
+                Ui.Run(() => form.RegisterChanged += (s, write) => writes++);
+                ComboBox box = Ui.Run(() => Session.ControlOf(form, 0).Controls.OfType<ComboBox>().First());
+                Ui.WaitFor(() => box.Text, t => t == "Off");
+
+                Ui.Run(() => box.SelectedIndex = 1);
+                Ui.WaitFor(() => session.Device.HoldingRegisters[4], v => v == 1);
+                // A polled value is shown, not written back.
+                session.Device.HoldingRegisters[4] = 0;
+                Ui.WaitFor(() => box.Text, t => t == "Off");
+                Assert.Equal(1, writes);
+            }
+        }
+
         [Theory]
         [InlineData(SettingsFile.ModbusSerialProtocol.RTU)]
         [InlineData(SettingsFile.ModbusSerialProtocol.ASCII)]

@@ -164,6 +164,29 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void ANewViewGetsItsOwnCopyOfTheLastViewsTexts()
+        {
+            using (Session session = new Session())
+            {
+                FixedViewForm form = session.Open();
+                ToolStripItem addRegister = Ui.Run(() => form.Controls.OfType<ToolStrip>().First().Items[2]);
+                Answer<AddRegisterViewBox>(() => addRegister.PerformClick(), dialog =>
+                {
+                    ComboBox format = dialog.Controls.OfType<ComboBox>().First();
+                    format.SelectedIndex = format.Items.Cast<object>().ToList().FindIndex(f => f.GetType().GetProperty("Name").GetValue(f).Equals("Enumeration"));
+                });
+                Answer<TextFormatEditor>(() => MenuItem(Session.ControlOf(form, 0), "Format Options").PerformClick(),
+                    dialog => ((EnumerationStringViewEncoder)dialog.Encoder).TextCodes.AddRange(new[] { "Off", "Manual", "Auto" }));
+                Answer<AddRegisterViewBox>(() => addRegister.PerformClick(), dialog => { });
+                Answer<TextFormatEditor>(() => MenuItem(Session.ControlOf(form, 1), "Format Options").PerformClick(),
+                    dialog => ((EnumerationStringViewEncoder)dialog.Encoder).TextCodes[1] = "One");
+
+                Assert.Equal(new[] { "Off Manual Auto", "Off One Auto" },
+                    Ui.Run(() => Tab(form).Views.Select(v => string.Join(" ", ((EnumerationStringViewEncoder)v.Encoder).TextCodes)).ToArray()));
+            }
+        }
+
+        [Fact]
         public void TheViewMenusEditTheView()
         {
             using (Session session = new Session())
