@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using ModbusCommander.Plugins;
+using NCalc.Domain;
 
 namespace ModbusCommander
 {
@@ -58,44 +59,106 @@ namespace ModbusCommander
         }
 
         /// <summary>
-        /// The blocks read by evaluating the expression over zeroed registers. An expression that
-        /// fails gives the blocks read before it failed.
+        /// The blocks of every encoder function call in the parsed expression, in every branch,
+        /// whatever the registers hold. An expression that does not parse reads nothing.
         /// </summary>
         public override RegisterBlockDefinition[] RequiredRegisters()
         {
-            List<RegisterBlockDefinition> blocks = new List<RegisterBlockDefinition>();
+            RegisterCollector collector = new RegisterCollector();
             try
             {
-                Evaluate(definition =>
-                {
-                    blocks.Add(definition);
-                    return new ushort[definition.Length];
-                });
+                NCalc.Expression.Compile(DecimalText(), false).Accept(collector);
             }
             catch (Exception)
             {
             }
-            return blocks.ToArray();
+            return collector.Blocks.ToArray();
         }
 
         /// <summary>
         /// Addresses may be written in hexadecimal, as the program shows them; NCalc reads decimal
         /// numbers only, so "0x10" is given to it as "16".
         /// </summary>
+        private string DecimalText()
+        {
+            return Regex.Replace(Expression, @"\b0[xX]([0-9A-Fa-f]+)\b", m => Convert.ToInt64(m.Groups[1].Value, 16).ToString());
+        }
+
+        /// <summary>
+        /// The encoder whose ExpressionName is the function's name, or null.
+        /// </summary>
+        private static Type EncoderType(string name)
+        {
+            foreach (Type type in GenericViewEncoder.AvailableTypes)
+                if (type.IsDefined(typeof(GenericViewEncoder.ExpressionNameAttribute), false) && GenericViewEncoder.ExpressionName(type) == name)
+                    return type;
+            return null;
+        }
+
+        private static RegisterBlockDefinition Block(Type encoderType, object address)
+        {
+            return new RegisterBlockDefinition(Convert.ToUInt16(address), GenericViewEncoder.ExpressionLength(encoderType), RegisterType.HoldingRegister);
+        }
+
+        /// <summary>
+        /// Collects the block of each encoder function call in a parsed expression; the address
+        /// is a constant.
+        /// </summary>
+        private class RegisterCollector : LogicalExpressionVisitor
+        {
+            public readonly List<RegisterBlockDefinition> Blocks = new List<RegisterBlockDefinition>();
+
+            public override void Visit(LogicalExpression expression)
+            {
+            }
+
+            public override void Visit(TernaryExpression expression)
+            {
+                expression.LeftExpression.Accept(this);
+                expression.MiddleExpression.Accept(this);
+                expression.RightExpression.Accept(this);
+            }
+
+            public override void Visit(BinaryExpression expression)
+            {
+                expression.LeftExpression.Accept(this);
+                expression.RightExpression.Accept(this);
+            }
+
+            public override void Visit(UnaryExpression expression)
+            {
+                expression.Expression.Accept(this);
+            }
+
+            public override void Visit(ValueExpression expression)
+            {
+            }
+
+            public override void Visit(Function function)
+            {
+                foreach (LogicalExpression argument in function.Expressions)
+                    argument.Accept(this);
+                Type type = EncoderType(function.Identifier.Name);
+                if (type != null)
+                    Blocks.Add(Block(type, new NCalc.Expression(function.Expressions[0]).Evaluate()));
+            }
+
+            public override void Visit(Identifier function)
+            {
+            }
+        }
+
         private object Evaluate(Func<RegisterBlockDefinition, ushort[]> read)
         {
-            string text = Regex.Replace(Expression, @"\b0[xX]([0-9A-Fa-f]+)\b", m => Convert.ToInt64(m.Groups[1].Value, 16).ToString());
-            NCalc.Expression expression = new NCalc.Expression(text);
+            NCalc.Expression expression = new NCalc.Expression(DecimalText());
             expression.EvaluateFunction += (name, args) =>
             {
-                foreach (Type type in GenericViewEncoder.AvailableTypes)
+                Type type = EncoderType(name);
+                if (type != null)
                 {
-                    if (!type.IsDefined(typeof(GenericViewEncoder.ExpressionNameAttribute), false) || GenericViewEncoder.ExpressionName(type) != name)
-                        continue;
-                    ushort length = GenericViewEncoder.ExpressionLength(type);
-                    ushort address = Convert.ToUInt16(args.Parameters[0].Evaluate());
+                    RegisterBlockDefinition block = Block(type, args.Parameters[0].Evaluate());
                     GenericViewEncoder encoder = (GenericViewEncoder)Activator.CreateInstance(type);
-                    args.Result = encoder.DecodeObject(read(new RegisterBlockDefinition(address, length, RegisterType.HoldingRegister)), 0, length);
+                    args.Result = encoder.DecodeObject(read(block), 0, block.Length);
                     return;
                 }
                 foreach (ExpressionPlugin plugin in Plugins)

@@ -308,7 +308,7 @@ namespace ModbusCommander
             blocksForm.UpdateBlocks(new RegisterBlockDefinitionCollection(poll.Requests.OfType<ReadRequest>().Select(r => r.Definition)));
             if (poll.Requests.Count > 0)
                 poller.RunWorkerAsync(poll);
-            else
+            else if (!paused)
             {
                 // Views that read nothing, such as constant expressions, still get their values.
                 foreach (FixedViewForm form in PolledForms())
@@ -391,7 +391,8 @@ namespace ModbusCommander
         }
 
         /// <summary>
-        /// Back on the window's thread: hands the writes and the data to every polled form.
+        /// Back on the window's thread: hands the writes and, unless paused, the data to every
+        /// polled form. While paused the views keep what they last showed.
         /// </summary>
         private void Completed(Poll poll)
         {
@@ -399,7 +400,8 @@ namespace ModbusCommander
             {
                 foreach (RegisterWrite write in poll.Writes.Values)
                     form.UpdateData(write);
-                form.UpdateData(poll.Data);
+                if (!paused)
+                    form.UpdateData(poll.Data);
             }
             if (poll.ConnectionError != null)
                 statusLabel.Text = "Not connected: " + poll.ConnectionError.Message;
@@ -435,7 +437,15 @@ namespace ModbusCommander
                         client.Close();
                         throw new TimeoutException("No answer from " + ConnectionName() + ".");
                     }
-                    client.EndConnect(connecting);
+                    try
+                    {
+                        client.EndConnect(connecting);
+                    }
+                    catch
+                    {
+                        client.Close();
+                        throw;
+                    }
                     master = ModbusMaster.CreateTcp(client);
                 }
                 else

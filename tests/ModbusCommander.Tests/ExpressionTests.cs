@@ -46,6 +46,22 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void AConditionalExpressionFollowsTheRegisterOfTheBranchTaken()
+        {
+            using (Session session = new Session())
+            {
+                session.Device.HoldingRegisters[11] = 11;
+                session.Device.HoldingRegisters[21] = 22;
+                FixedViewForm form = session.Open(new ExpressionView("if(int(0) > 0, int(0xA), int(20))", new System.Drawing.Point(0, 0), new ViewEncoders.DynamicViewEncoder(), "Branch"));
+                ViewControl view = Session.ControlOf(form, 0);
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "22");
+
+                session.Device.HoldingRegisters[1] = 1;
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "11");
+            }
+        }
+
+        [Fact]
         public void AnExpressionThatFailsShowsItsMessageOnItsViewOnly()
         {
             using (Session session = new Session())

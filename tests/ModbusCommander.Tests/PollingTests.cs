@@ -57,24 +57,46 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
-        public void PausingStopsPolling()
+        public void PausingStopsPollingButNotWriting()
         {
             using (Session session = new Session())
             {
                 session.Device.HoldingRegisters[4] = 1;
-                FixedViewForm form = session.Open(Session.Register(4, new SignedDecimalStringViewEncoder()));
+                FixedViewForm form = session.Open(Session.Register(4, new SignedDecimalStringViewEncoder()), Session.Register(5, new SignedDecimalStringViewEncoder()));
                 ViewControl view = Session.ControlOf(form, 0);
+                TextBox box = Ui.Run(() => view.Controls.OfType<TextBox>().First());
+                TextBox other = Ui.Run(() => Session.ControlOf(form, 1).Controls.OfType<TextBox>().First());
                 Ui.WaitFor(() => Session.TextOf(view), t => t == "1");
 
                 Ui.Run(() => session.Main.SetPaused(true));
                 System.Threading.Thread.Sleep(1500);
                 session.Device.HoldingRegisters[4] = 2;
                 System.Threading.Thread.Sleep(2500);
-                Assert.Equal("1", Session.TextOf(view));
+                // The view keeps what it showed, and stays editable.
+                Assert.Equal(new object[] { "1", true }, Ui.Run(() => new object[] { box.Text, box.Enabled }));
+                Commit(box, "7");
+                Ui.WaitFor(() => session.Device.HoldingRegisters[4], v => v == 7);
+                // The written view waits for its next read; the others stay as they were.
+                Ui.WaitFor(() => box.Enabled, enabled => !enabled);
+                Assert.True(Ui.Run(() => other.Enabled));
 
                 Ui.Run(() => session.Main.SetPaused(false));
-                Ui.WaitFor(() => Session.TextOf(view), t => t == "2");
+                session.Device.HoldingRegisters[4] = 8;
+                Ui.WaitFor(() => Session.TextOf(view), t => t == "8");
             }
+        }
+
+        /// <summary>
+        /// Types the text into the box and leaves it, which commits the edit as pressing Return
+        /// does.
+        /// </summary>
+        private static void Commit(TextBox box, string text)
+        {
+            Ui.Run(() =>
+            {
+                box.Text = text;
+                typeof(Control).GetMethod("OnLostFocus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+            });
         }
 
         [Fact]
