@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Windows.Forms;
 using ModbusCommander.ViewEncoders;
 
@@ -94,6 +95,46 @@ namespace ModbusCommander
         {
             foreach (ViewTabPage tab in tabs)
                 tab.UpdateData(write);
+        }
+
+        /// <summary>
+        /// Saves the groups as a workspace.
+        /// </summary>
+        public void SaveWorkspace(string path)
+        {
+            SaveFile file = new SaveFile();
+            file.Version = 1;
+            file.Data = new List<ViewGroup>(ViewGroups);
+            SaveFile.Save(path, file);
+            Text = Path.GetFileName(path);
+            Changed = false;
+        }
+
+        /// <summary>
+        /// Asks where to save the groups as a workspace, and saves them there unless cancelled.
+        /// </summary>
+        public bool SaveWorkspace()
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Filter = "Workspaces (*.xml)|*.xml";
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return false;
+                SaveWorkspace(dialog.FileName);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Closing a changed form offers to save it first; Cancel keeps it open.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (e.Cancel || !Changed)
+                return;
+            DialogResult answer = MessageBox.Show(this, "Save the views of " + Text + " as a workspace?", Text, MessageBoxButtons.YesNoCancel);
+            e.Cancel = answer == DialogResult.Cancel || (answer == DialogResult.Yes && !SaveWorkspace());
         }
 
         /// <summary>

@@ -244,12 +244,7 @@ namespace ModbusCommander
         /// </summary>
         public void SaveWorkspace(string path)
         {
-            SaveFile file = new SaveFile();
-            file.Version = 1;
-            file.Data = new List<ViewGroup>(activeViewForm.ViewGroups);
-            SaveFile.Save(path, file);
-            activeViewForm.Text = Path.GetFileName(path);
-            activeViewForm.Changed = false;
+            activeViewForm.SaveWorkspace(path);
         }
 
         #region Polling
@@ -497,6 +492,18 @@ namespace ModbusCommander
             StartPoll();
         }
 
+        /// <summary>
+        /// The program's windows close first, so that a view form with changes offers to save
+        /// them; one that stays open keeps the program open.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            foreach (Form form in windows.ToList())
+                form.Close();
+            e.Cancel = windows.Count > 0;
+            base.OnFormClosing(e);
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             pollTimer.Stop();
@@ -535,12 +542,7 @@ namespace ModbusCommander
                     MessageBox.Show(this, "Open a view form to save its views as a workspace.", "Save Workspace");
                     return;
                 }
-                using (SaveFileDialog dialog = new SaveFileDialog())
-                {
-                    dialog.Filter = "Workspaces (*.xml)|*.xml";
-                    if (dialog.ShowDialog(this) == DialogResult.OK)
-                        SaveWorkspace(dialog.FileName);
-                }
+                activeViewForm.SaveWorkspace();
             });
             fileMenu.DropDownItems.Add(new ToolStripSeparator());
             fileMenu.DropDownItems.Add("E&xit", null, (s, e) => Close());

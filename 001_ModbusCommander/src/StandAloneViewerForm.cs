@@ -98,7 +98,6 @@ namespace ModbusCommander
 
 			// Set tab view name
 			Text = name;
-			Changed = false;
 
 			if (SettingsFile.Instance == null)
 				SettingsFile.Load();
@@ -106,6 +105,7 @@ namespace ModbusCommander
 			// Merge view tabs into local locator list
 			foreach (ViewGroup group in groups)
 				ViewGroups.Add(group);
+			Changed = false;
 
 
 			// Setup timer to auto updata

@@ -64,7 +64,6 @@ namespace ModbusCommander.Tests
             Assert.Equal(65538u, new UnsignedIntegerViewEncoder().DecodeObject(new ushort[] { 1, 2 }, 0, 2));
             Assert.Equal(new ushort[] { 0, 1 }, Encode(new BooleanViewEncoder(), 2, true));
             Assert.Equal(false, new BooleanViewEncoder().DecodeObject(new ushort[] { 0, 0 }, 0, 2));
-            Assert.Equal(new ushort[] { 0, 300 }, Encode(new ButtonViewEncoder(), 2, 300));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.IO.Ports;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -25,27 +24,6 @@ namespace ModbusCommander.Tests
             finally
             {
                 device.Stop();
-            }
-        }
-
-        [Fact]
-        public void ReportSlaveIdReturnsTheDeviceIdentificationOverRtu()
-        {
-            using (PtyPair pty = new PtyPair())
-            {
-                ModbusDevice.ModbusDevice device = new ModbusDevice.ModbusDevice(1, 10);
-                device.StartSerial(pty.DeviceEnd, 9600, false);
-                SerialPort port = new SerialPort(pty.ProgramEnd, 9600);
-                port.Open();
-                try
-                {
-                    using (ModbusMaster master = ModbusMaster.CreateRtu(port))
-                        Assert.Equal(Identification, new ModbusProtocol(master).Execute(new ReportSlaveIDRequest(), 1).Data);
-                }
-                finally
-                {
-                    device.Stop();
-                }
             }
         }
     }

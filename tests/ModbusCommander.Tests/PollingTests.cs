@@ -124,14 +124,8 @@ namespace ModbusCommander.Tests
                 FixedViewForm form = session.Open(Session.Register(6, new SignedDecimalStringViewEncoder()), Session.Register(3000, new ButtonViewEncoder()));
                 ViewControl text = Session.ControlOf(form, 0);
                 Ui.WaitFor(() => Session.TextOf(text), t => t == "0");
-                Ui.Run(() =>
-                {
-                    TextBox box = text.Controls.OfType<TextBox>().First();
-                    box.Text = "abc";
-                    // Leaving the box commits the edit, as pressing Return does.
-                    typeof(Control).GetMethod("OnLostFocus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
-                });
-                Assert.NotEqual("", Session.ErrorOf(text));
+                Commit(Ui.Run(() => text.Controls.OfType<TextBox>().First()), "abc");
+                Assert.Equal("The value could not be parsed.", Session.ErrorOf(text));
 
                 ViewControl refused = Session.ControlOf(form, 1);
                 Ui.Run(() => refused.Controls.OfType<Button>().First().PerformClick());

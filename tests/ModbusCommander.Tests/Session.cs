@@ -90,7 +90,13 @@ namespace ModbusCommander.Tests
 
         public void Dispose()
         {
-            Ui.Run(() => Main.Close());
+            Ui.Run(() =>
+            {
+                // Closing asks to save a changed view form; a test's forms close unasked.
+                foreach (FixedViewForm form in Application.OpenForms.OfType<FixedViewForm>().ToList())
+                    form.Changed = false;
+                Main.Close();
+            });
             Device.Stop();
         }
     }

@@ -187,6 +187,23 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void ClosingAChangedViewFormOffersToSaveIt()
+        {
+            using (Session session = new Session())
+            {
+                FixedViewForm form = session.Open(Session.Register(2, new SignedDecimalStringViewEncoder()));
+                foreach (string answer in new[] { "Cancel", "No" })
+                {
+                    Ui.Begin(() => form.Close());
+                    Form question = Ui.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Text == form.Text && f.Visible), f => f != null);
+                    Ui.Run(() => AllControls(question).OfType<Button>().First(b => b.Text == answer).PerformClick());
+                    Ui.WaitFor(() => question.Visible, visible => !visible);
+                    Assert.Equal(answer == "Cancel", Ui.Run(() => form.Visible));
+                }
+            }
+        }
+
+        [Fact]
         public void TheViewMenusEditTheView()
         {
             using (Session session = new Session())
