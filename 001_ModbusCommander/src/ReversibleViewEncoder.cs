@@ -24,8 +24,8 @@ namespace ModbusCommander
         public WordOrderOption MultiregisterWordOrder { get; set; }
 
         /// <summary>
-        /// Reverses the caller's array in place, so after decoding the slice stays in reversed
-        /// order. A global reverse setting applies only when this view's word order is Default.
+        /// Reverses a copy, so the caller's array keeps its order. A global reverse setting applies
+        /// only when this view's word order is Default.
         /// </summary>
         public override object DecodeObject(ushort[] data, int offset, int length)
         {
@@ -33,7 +33,10 @@ namespace ModbusCommander
             // little endian register order
             if ((MultiregisterWordOrder == WordOrderOption.Default && SettingsFile.Instance.ReverseWordOrder)
                 || MultiregisterWordOrder == WordOrderOption.LeastSignificantFirst)
-                    Array.Reverse(data, offset, length);
+            {
+                data = (ushort[])data.Clone();
+                Array.Reverse(data, offset, length);
+            }
 
             // Decode always sees most-significant-register-first data; e.g. registers {0x5678,
             // 0x1234} in least-significant-first order reach it as {0x1234, 0x5678}.

@@ -40,10 +40,13 @@ namespace ModbusCommander.Tests
             yield return new object[] { new UnsignedDecimalStringViewEncoder(), new ushort[] { 0xFFFF }, "65,535" };
             yield return new object[] { new HexadecimalStringViewEncoder() { HexadecimalIndicator = "0x" }, new ushort[] { 0x1234, 0xABCD }, "0x1234ABCD" };
             yield return new object[] { new HexadecimalStringViewEncoder() { HexadecimalIndicator = "h", IndicatorAfterValue = true }, new ushort[] { 0x001F }, "001Fh" };
+            yield return new object[] { new HexadecimalStringViewEncoder() { HexadecimalIndicator = "0x" }, new ushort[] { 0xFFFF }, "0xFFFF" };
             yield return new object[] { new FixedPointStringViewEncoder(2) { Units = " kWh" }, new ushort[] { 1234 }, "12.34 kWh" };
+            yield return new object[] { new FixedPointStringViewEncoder(2), new ushort[] { 0xFFFF, 0xFF9C }, "-1.00" };
             yield return new object[] { new FloatingPointStringViewEncoder(2, " V"), new ushort[] { 0x4366, 0x8000 }, "230.50 V" };
             yield return new object[] { new FloatingPointStringViewEncoder(3), new ushort[] { 0x3FF8, 0, 0, 0 }, "1.500" };
             yield return new object[] { new TimeStringViewEncoder(), new ushort[] { 0x0001, 0x5FCD }, "1 days, 1:01:01" };
+            yield return new object[] { new TimeStringViewEncoder(), new ushort[] { 40000 }, "11:06:40" };
             yield return new object[] { new TwoRegisterRatioStringViewEncoder(), new ushort[] { 1000, 3 }, "1,000:3" };
             yield return new object[] { new EnumerationStringViewEncoder() { TextCodes = new List<string> { "Off", "On" } }, new ushort[] { 1 }, "On" };
             yield return new object[] { new EnumerationViewEncoder() { TextCodes = new Dictionary<int, string> { { 0, "Off" }, { 7, "Fault" } } }, new ushort[] { 7 }, "Fault" };
@@ -67,10 +70,22 @@ namespace ModbusCommander.Tests
         }
 
         [Fact]
+        public void EditsAreReadAsTheViewShowsThem()
+        {
+            HexadecimalStringViewEncoder hex = new HexadecimalStringViewEncoder() { HexadecimalIndicator = "0x" };
+            Assert.Equal(new ushort[] { 0x9C40 }, Encode(hex, 1, "40000"));
+            Assert.Equal(new ushort[] { 0xFFFF, 0xFFFF }, Encode(hex, 2, "-1"));
+            Assert.Equal(new ushort[] { 123 }, Encode(new FixedPointStringViewEncoder(2), 1, "1.234"));
+            Assert.Equal(new ushort[] { 1600 }, Encode(new FixedPointStringViewEncoder(2), 1, "0x10"));
+        }
+
+        [Fact]
         public void WordOrderFollowsTheViewOrElseTheGlobalSetting()
         {
             SignedDecimalStringViewEncoder view = new SignedDecimalStringViewEncoder() { MultiregisterWordOrder = WordOrderOption.LeastSignificantFirst };
-            Assert.Equal("1", Decode(view, 1, 0));
+            ushort[] registers = { 1, 0 };
+            Assert.Equal("1", view.DecodeObject(registers, 0, 2));
+            Assert.Equal("1", view.DecodeObject(registers, 0, 2));
             Assert.Equal(new ushort[] { 1, 0 }, Encode(view, 2, "1"));
 
             SignedDecimalStringViewEncoder global = new SignedDecimalStringViewEncoder();
@@ -102,6 +117,7 @@ namespace ModbusCommander.Tests
         {
             Assert.Contains("will not fit in a 16-bit register", Assert.Throws<FormatException>(() => Encode(new SignedDecimalStringViewEncoder(), 1, "40000")).Message);
             Assert.Throws<FormatException>(() => Encode(new FixedPointStringViewEncoder(2), 1, "1.2.3"));
+            Assert.Throws<FormatException>(() => Encode(new UnsignedDecimalStringViewEncoder(), 1, "-1"));
             Assert.Throws<FormatException>(() => Encode(new TwoRegisterRatioStringViewEncoder(), 2, "5"));
             Assert.Throws<FormatException>(() => Encode(new EnumerationViewEncoder() { TextCodes = new Dictionary<int, string> { { 0, "Off" } } }, 1, "On"));
             Assert.Throws<FormatException>(() => Decode(new FloatingPointStringViewEncoder(), 1));

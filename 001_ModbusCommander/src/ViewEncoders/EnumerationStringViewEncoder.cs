@@ -87,9 +87,8 @@ namespace ModbusCommander.ViewEncoders
                     sb.Append(s);
                     sb.Append(", ");
                 }
-                // Assumes TextCodes is not empty; with no values this Remove gets a negative
-                // index.
-                sb.Remove(sb.Length - 2, 2); //remove last comma
+                if (sb.Length > 0)
+                    sb.Remove(sb.Length - 2, 2); //remove last comma
 
                 if (AllowPartialMatches && partialMatchIndex >= 0 && partialMatches.Count > 1)
                 {

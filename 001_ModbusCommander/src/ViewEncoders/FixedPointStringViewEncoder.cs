@@ -44,7 +44,7 @@ namespace ModbusCommander.ViewEncoders
             while (valStr.Length < (DecimalPlaces + 1))
                 valStr = "0" + valStr;
 
-            return valStr.Substring(0, valStr.Length - DecimalPlaces) + "." + valStr.Substring(valStr.Length - DecimalPlaces) + Units;
+            return valStr.Substring(0, valStr.Length - DecimalPlaces) + (DecimalPlaces > 0 ? "." : "") + valStr.Substring(valStr.Length - DecimalPlaces) + Units;
         }
 
         protected override void Encode(ushort[] data, int offset, int length, string value)
@@ -59,21 +59,24 @@ namespace ModbusCommander.ViewEncoders
             if (value.IndexOf('.') != value.LastIndexOf('.'))
                 throw new FormatException("Fixed-Point numbers can not contain more than one decimal point.");
 
-            // Digits are padded to DecimalPlaces after the point, then the point is dropped: "1.5"
-            // with 2 places becomes 150.
+            // Digits are padded or cut to DecimalPlaces after the point, then the point is dropped:
+            // "1.5" and "1.504" with 2 places become 150.
             if (!value.Contains('.'))
                 value = value + "." + new String('0', DecimalPlaces);
             else if (value.IndexOf('.') >= (value.Length - DecimalPlaces)) //too few digits after the '.'
                 value = value + new String('0', DecimalPlaces - ((value.Length - 1) - value.IndexOf('.')));
+            else //too many digits after the '.'
+                value = value.Substring(0, value.IndexOf('.') + 1 + DecimalPlaces);
             value = value.Replace(".", "");
 
             BigInteger bi;
-            // "0x" input is parsed as hex after the point is removed, so the scaling still
-            // applies.
+            // With "0x", the digits before the point are hex and the decimal places are scaled
+            // on: "0x10" with 2 places gives 1600.
             if (value.StartsWith("0x"))
             {
                 value = value.Substring(2);
-                bi = BigInteger.Parse(value, NumberStyles.HexNumber);
+                bi = BigInteger.Parse(value.Substring(0, value.Length - DecimalPlaces), NumberStyles.HexNumber) * BigInteger.Pow(10, DecimalPlaces)
+                    + BigInteger.Parse("0" + value.Substring(value.Length - DecimalPlaces));
 
             }
             else
@@ -88,8 +91,11 @@ namespace ModbusCommander.ViewEncoders
             if (((bigIntBytes.Length - 1) / 2 + 1) > length)
                 throw new FormatException("Fixed-Point Integer" + value + " will not fit in a " + (length * 16) + "-bit register.");
             Array.Copy(bigIntBytes, bytes, bigIntBytes.Length);
-            // Copies bytes into registers in reverse order; higher bytes stay zero, so a negative
-            // value is not sign-extended into spare registers.
+            // Negative values are sign-extended with 0xFF, so -1 fills every register.
+            if (bi.Sign < 0)
+                for (int i = bigIntBytes.Length; i < bytes.Length; i++)
+                    bytes[i] = 0xFF;
+            // Copies bytes into registers in reverse order.
             for (int i = 0; i < bytes.Length; i += 2)
             {
                 data[offset + length - 1 - i / 2] = (ushort)((bytes[i + 1] << 8) | bytes[i]);

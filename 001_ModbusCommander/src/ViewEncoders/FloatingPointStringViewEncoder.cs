@@ -142,9 +142,10 @@ namespace ModbusCommander.ViewEncoders
 
                 d *= Math.Pow(10, -step);
 
-                if (d >= 1000) //deal with rounding
+                if (d >= 1000 && step < 12) //deal with rounding
                 {
                     d /= 1000;
+                    step += 3;
                 }
 
                 bool matchedFirst = false;

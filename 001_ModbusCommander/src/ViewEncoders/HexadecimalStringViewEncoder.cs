@@ -54,12 +54,12 @@ namespace ModbusCommander.ViewEncoders
             if (!IndicatorAfterValue && value.ToLower().StartsWith(HexadecimalIndicator.ToLower()))
             {
                 value = value.Substring(HexadecimalIndicator.Length);//strip the HexadecimalIndicator, it's redundant
-                bigint = BigInteger.Parse(value, NumberStyles.HexNumber);
+                bigint = BigInteger.Parse("0" + value, NumberStyles.HexNumber);
             }
             else if (IndicatorAfterValue && value.ToLower().EndsWith(HexadecimalIndicator.ToLower()))
             {
                 value = value.Substring(0, value.Length - HexadecimalIndicator.Length);
-                bigint = BigInteger.Parse(value, NumberStyles.HexNumber);
+                bigint = BigInteger.Parse("0" + value, NumberStyles.HexNumber);
             }
             else
             {
@@ -68,13 +68,21 @@ namespace ModbusCommander.ViewEncoders
 
             byte[] byteArray = new byte[length * 2];
             byte[] bieByteArray = bigint.ToByteArray();
+            int exempt = bieByteArray.Length;
+            // The zero sign byte of a positive value needs no register space: 0xFFFF is FF FF 00.
+            if (bigint.Sign > 0 && bieByteArray[exempt - 1] == 0)
+                exempt--;
             // A value of n bytes needs (n-1)/2+1 registers. For example, 3 bytes need 2 registers.
-            if ((bieByteArray.Length - 1) / 2 + 1 > length)
+            if ((exempt - 1) / 2 + 1 > length)
             {
                 throw new FormatException("Integer " + value + " will not fit in a " + (length * 16)
-                    + "-bit register.\r\nIt requires at least a " + (((bieByteArray.Length - 1) / 2 + 1) * 16) + "-bit register to store.");
+                    + "-bit register.\r\nIt requires at least a " + (((exempt - 1) / 2 + 1) * 16) + "-bit register to store.");
             }
-            Array.Copy(bieByteArray, byteArray, bieByteArray.Length);
+            Array.Copy(bieByteArray, byteArray, exempt);
+            // Negative values are sign-extended with 0xFF, so -1 fills every register.
+            if (bigint.Sign < 0)
+                for (int i = exempt; i < byteArray.Length; i++)
+                    byteArray[i] = 0xFF;
             for (int i = 0; i < byteArray.Length; i += 2)
             {
                 // This is the reverse of Decode: byte pairs fill registers from the last one

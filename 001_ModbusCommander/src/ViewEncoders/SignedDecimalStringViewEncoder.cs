@@ -99,7 +99,7 @@ namespace ModbusCommander.ViewEncoders
             if ((bieByteArray.Length-1)/2+1 > length)
             {
                 throw new FormatException("Signed integer " + value + " will not fit in a " + (length * 16)
-                    + "-bit register.\r\nIt requires at least a " + (((bieByteArray.Length - 1) / 2 + 1) * 16) + "-bit register to store." + (bigint.CompareTo(65535) < 0 ? "\r\nAlternatively, try setting this field's format to Unsigned Integer." : ""));
+                    + "-bit register.\r\nIt requires at least a " + (((bieByteArray.Length - 1) / 2 + 1) * 16) + "-bit register to store." + (bigint.Sign > 0 && bigint < (BigInteger.One << (length * 16)) ? "\r\nAlternatively, try setting this field's format to Unsigned Integer." : ""));
             }
             Array.Copy(bieByteArray, byteArray, bieByteArray.Length);
             // Negative values are sign-extended with 0xFF. For example, -1 in two registers gives

@@ -19,15 +19,15 @@ namespace ModbusCommander.ViewEncoders
         private static readonly BigInteger SECONDS_PER_MINUTE = new BigInteger(60);
 
         /// <summary>
-        /// Registers are read most significant first and treated as signed, as in the fixed-point
-        /// encoder.
+        /// Registers are read most significant first and treated as unsigned, as Encode writes
+        /// them; the extra zero top byte keeps BigInteger from reading the high bit as a sign.
         /// </summary>
         protected override string Decode(ushort[] values, int offset, int length)
         {
-            byte[] data = new byte[length * 2];
+            byte[] data = new byte[length * 2 + 1];
 
             //reverse the order of the registers and swap each pair of bytes
-            for (int i = 0; i < data.Length; i += 2)
+            for (int i = 0; i < data.Length - 1; i += 2)
             {
                 data[i] = (byte)(values[offset + length - 1 - i / 2] & 0xFF);
                 data[i + 1] = (byte)(values[offset + length - 1 - i / 2] >> 8);

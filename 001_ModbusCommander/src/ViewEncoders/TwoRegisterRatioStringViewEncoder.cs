@@ -73,6 +73,8 @@ namespace ModbusCommander.ViewEncoders
                 {
                     integer = BigInteger.Parse(str, NumberStyles.Number);
                 }
+                if (integer.Sign < 0)
+                    throw new FormatException("Integer " + str + " can not be negative in a ratio.");
                 byte[] byteBuf = new byte[length*2];
                 byte[] inByteBuf = integer.ToByteArray();
                 int exempt = inByteBuf.Length;

@@ -49,6 +49,8 @@ namespace ModbusCommander.ViewEncoders
             {
                 bigint = BigInteger.Parse(value, NumberStyles.Number);
             }
+            if (bigint.Sign < 0)
+                throw new FormatException("Unsigned integer " + value + " can not be negative.");
 
             byte[] byteArray = new byte[length*2];
             byte[] bieByteArray = bigint.ToByteArray();
