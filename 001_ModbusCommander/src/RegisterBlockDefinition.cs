@@ -42,7 +42,7 @@ namespace ModbusCommander
             OverrideModbusAddress = null;
         }
 
-        public RegisterBlockDefinition(ushort address, ushort length, byte functionCode, byte modbusAddress)
+        public RegisterBlockDefinition(ushort address, ushort length, byte functionCode, byte? modbusAddress)
         {
             Address = address;
             Length = length;
@@ -156,7 +156,7 @@ namespace ModbusCommander
             if ((block.Address + block.Length - 1) > end)
                 end = (ushort)(block.Address + block.Length - 1);
 
-            return new RegisterBlockDefinition(start, (ushort)(end - start + 1), FunctionCode);
+            return new RegisterBlockDefinition(start, (ushort)(end - start + 1), FunctionCode, OverrideModbusAddress);
         }
 
         /// <summary>
@@ -174,16 +174,16 @@ namespace ModbusCommander
                 return new RegisterBlockDefinition[0];
             else if (block.Address == Address && block.Length < Length)
                 return new RegisterBlockDefinition[] { 
-                    new RegisterBlockDefinition((ushort)(Address + block.Length), (ushort)(Length - block.Length), FunctionCode) 
+                    new RegisterBlockDefinition((ushort)(Address + block.Length), (ushort)(Length - block.Length), FunctionCode, OverrideModbusAddress) 
                 };
             else if ((Address + Length) == (block.Address + block.Length))
                 return new RegisterBlockDefinition[] { 
-                    new RegisterBlockDefinition(Address, (ushort)(Length - block.Length), FunctionCode) 
+                    new RegisterBlockDefinition(Address, (ushort)(Length - block.Length), FunctionCode, OverrideModbusAddress) 
                 };
             else
                 return new RegisterBlockDefinition[] {
-                    new RegisterBlockDefinition(Address, (ushort)(block.Address - Address), FunctionCode, OverrideModbusAddress.Value),
-                    new RegisterBlockDefinition((ushort)(block.Address + block.Length), (ushort)(Address + Length - block.Address - block.Length), FunctionCode, OverrideModbusAddress.Value),
+                    new RegisterBlockDefinition(Address, (ushort)(block.Address - Address), FunctionCode, OverrideModbusAddress),
+                    new RegisterBlockDefinition((ushort)(block.Address + block.Length), (ushort)(Address + Length - block.Address - block.Length), FunctionCode, OverrideModbusAddress),
                 };
         }
         #endregion

@@ -81,8 +81,8 @@ namespace ModbusCommander
                 // 250/50.
                 while (block.Length > max_block_size)
                 {
-                    RegisterBlockDefinition block1 = new RegisterBlockDefinition(block.Address, max_block_size, block.FunctionCode);
-                    RegisterBlockDefinition block2 = new RegisterBlockDefinition((ushort)(block.Address + max_block_size), (ushort)(block.Length - max_block_size), block.FunctionCode);
+                    RegisterBlockDefinition block1 = new RegisterBlockDefinition(block.Address, max_block_size, block.FunctionCode, block.OverrideModbusAddress);
+                    RegisterBlockDefinition block2 = new RegisterBlockDefinition((ushort)(block.Address + max_block_size), (ushort)(block.Length - max_block_size), block.FunctionCode, block.OverrideModbusAddress);
                     blocks.Remove(block);
                     blocks.Insert(i++, block1);
                     block = block2;
@@ -155,7 +155,7 @@ namespace ModbusCommander
                 }
                 else
                 {
-                    blocks[i] = new RegisterBlockDefinition(start, (ushort)(end - start + 1), check.FunctionCode);
+                    blocks[i] = new RegisterBlockDefinition(start, (ushort)(end - start + 1), check.FunctionCode, check.OverrideModbusAddress);
                 }
             }
 

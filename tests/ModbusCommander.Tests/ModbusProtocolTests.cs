@@ -26,5 +26,21 @@ namespace ModbusCommander.Tests
                 device.Stop();
             }
         }
+
+        [Fact]
+        public void BlocksKeepTheirRegisterTypeAndDeviceWhenMergedSplitOrWritten()
+        {
+            RegisterBlockDefinitionCollection plain = new RegisterBlockDefinitionCollection { new RegisterBlockDefinition(0, 10, RegisterType.HoldingRegister) };
+            Assert.True(plain.Remove(new RegisterBlockDefinition(4, 2, RegisterType.HoldingRegister)));
+            Assert.Equal(new[] { new RegisterBlockDefinition(0, 4, 3), new RegisterBlockDefinition(6, 4, 3) }, plain);
+
+            RegisterBlockDefinitionCollection device = new RegisterBlockDefinitionCollection { new RegisterBlockDefinition(0, 5, 3, 7), new RegisterBlockDefinition(5, 5, 3, 7) };
+            Assert.Equal(new[] { new RegisterBlockDefinition(0, 10, 3, 7) }, device);
+            Assert.True(device.Remove(new RegisterBlockDefinition(0, 2, 3, 7)));
+            Assert.Equal(new[] { new RegisterBlockDefinition(2, 8, 3, 7) }, device);
+
+            Assert.Equal(new RegisterBlockDefinition(5, 3, RegisterType.Coil), new WriteMultipleCoilsRequest(5, new bool[3]).Definition);
+            Assert.Equal(new RegisterBlockDefinition(5, 1, RegisterType.HoldingRegister), new WriteSingleRegisterRequest(5, 1).Definition);
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace ModbusCommander.Modbus
 
         public WriteMultipleCoilsRequest(ushort address, bool[] values)
         {
-            Definition = new RegisterBlockDefinition(address, (ushort)values.Length, RegisterView.Registers);
+            Definition = new RegisterBlockDefinition(address, (ushort)values.Length, RegisterType.Coil);
             Values = values;
         }
 

@@ -18,7 +18,7 @@ namespace ModbusCommander.Modbus
 
 		public WriteSingleRegisterRequest(ushort address, ushort value)
 		{
-			Definition = new RegisterDefinition(address, RegisterType.Coil);
+			Definition = new RegisterDefinition(address, RegisterType.HoldingRegister);
 			Value = value;
 		}
 
