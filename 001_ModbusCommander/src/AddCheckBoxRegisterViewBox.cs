@@ -30,7 +30,8 @@ namespace ModbusCommander
             get 
             {
                 view.Label = labelTextBox.Text;
-                view.Encoder.ReadOnly = !writableCheckBox.Checked;
+                if (view.Encoder != null)
+                    view.Encoder.ReadOnly = !writableCheckBox.Checked;
                 // The combo boxes are zero-based: length index 0 means 1 register, and function
                 // index 3 means code 4 (Input Register).
                 view.Register = new RegisterBlockDefinition(SettingsFile.Instance.ModbusAddressFormat.Parse(addressTextBox.Text), (ushort)(lengthComboBox.SelectedIndex + 1), (byte)(functionComboBox.SelectedIndex + 1));

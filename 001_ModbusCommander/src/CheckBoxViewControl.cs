@@ -28,9 +28,11 @@ namespace ModbusCommander
             AddMenuItems(menuItems);
 
             auxilliaryControl.CheckedChanged += (s, e) => {
-                State = ViewState.EDITING;
                 if (!changing)
+                {
+                    State = ViewState.EDITING;
                     EncodeRegisterChange(auxilliaryControl.Checked);
+                }
             };
             auxilliaryControl.GotFocus += FocusForm;
             editWidthTextBox.KeyUp += HideOnEnter;
@@ -47,7 +49,7 @@ namespace ModbusCommander
                     // Widths below 140 and non-numeric text are ignored.
                     if (newWidth >= 140)
                     {
-                        Size = new System.Drawing.Size(newWidth, Size.Height);
+                        Size = new System.Drawing.Size(this.ScaleX(newWidth), Size.Height);
 
                         if (View.AdditionalData == null)
                             View.AdditionalData = new Dictionary<string, string>(1);

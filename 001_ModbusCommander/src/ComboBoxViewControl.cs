@@ -31,12 +31,14 @@ namespace ModbusCommander
             InitializeComponent();
             AddMenuItems(menuItems);
 
-            // Any change of the chosen item marks the view as being edited, even a polled one.
-            // Only changes made outside UpdateData are encoded.
+            // A change of the chosen item made outside UpdateData marks the view as being edited
+            // and is encoded; a polled one is not.
             auxilliaryControl.SelectedIndexChanged += (s, e) => {
-                State = ViewState.EDITING;
                 if (!changing)
+                {
+                    State = ViewState.EDITING;
                     EncodeRegisterChange(auxilliaryControl.Text);
+                }
             };
             auxilliaryControl.DrawItem += cbxDesign_DrawItem;
             auxilliaryControl.GotFocus += FocusForm;
@@ -56,7 +58,7 @@ namespace ModbusCommander
                     // the way to "180" does not shrink the control.
                     if (newWidth >= 140)
                     {
-                        Size = new Size(newWidth, Size.Height);
+                        Size = new Size(this.ScaleX(newWidth), Size.Height);
 
                         // Views that never stored extra settings have no dictionary yet. Capacity
                         // 1 holds the single width entry.
@@ -175,7 +177,8 @@ namespace ModbusCommander
 
                     // Set the Brush to ComboBox ForeColor to maintain any ComboBox color settings
                     // Assumes Brush is solid
-                    Brush brush = new SolidBrush(cbx.ForeColor);
+                    SolidBrush foreBrush = new SolidBrush(cbx.ForeColor);
+                    Brush brush = foreBrush;
 
                     // If drawing highlighted selection, change brush
                     if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
@@ -183,6 +186,8 @@ namespace ModbusCommander
 
                     // Draw the string
                     e.Graphics.DrawString(cbx.Items[e.Index].ToString(), cbx.Font, brush, e.Bounds, sf);
+                    foreBrush.Dispose();
+                    sf.Dispose();
                 }
             }
         }

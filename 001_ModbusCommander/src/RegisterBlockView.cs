@@ -189,6 +189,7 @@ namespace ModbusCommander
                 {
                     components.Dispose();
                 }
+                toolTip.Dispose();
             }
             base.Dispose( disposing );
         }

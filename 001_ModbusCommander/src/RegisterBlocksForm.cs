@@ -44,6 +44,7 @@ namespace ModbusCommander
             RegisterBlockView view = views[n];
             views.RemoveAt(n);
             panel.Controls.Remove(view);
+            view.Dispose();
 
             if (views.Count == 0)
             {

@@ -132,7 +132,7 @@ namespace ModbusCommander
                     // validate minimums for text box / view control widths
                     if(width >= 140)
                     {
-                        Size = new Size(width, Size.Height);
+                        Size = new Size(this.ScaleX(width), Size.Height);
                         if (View.AdditionalData == null)
                             View.AdditionalData = new Dictionary<String, String>(1);
                         View.AdditionalData[WIDTH_SETTING] = width.ToString();
@@ -157,9 +157,9 @@ namespace ModbusCommander
                         // The box grows to the left so its right edge stays put. A 90-wide box at
                         // X 123 set to 120 gives sizeDiff -30, so X becomes 93 and the right edge
                         // stays at 213.
-                        int sizeDiff = auxilliaryControl.Width - boxWidth;
+                        int sizeDiff = auxilliaryControl.Width - this.ScaleX(boxWidth);
                         auxilliaryControl.Location = new Point(auxilliaryControl.Location.X + sizeDiff, auxilliaryControl.Location.Y);
-                        auxilliaryControl.Size = new Size(boxWidth, 20);
+                        auxilliaryControl.Size = new Size(this.ScaleX(boxWidth), this.ScaleY(20));
                         if (View.AdditionalData == null)
                             View.AdditionalData = new Dictionary<String, String>(1);
                         View.AdditionalData[BOX_WIDTH_SETTING] = boxWidth.ToString();
@@ -219,11 +219,18 @@ namespace ModbusCommander
                     Font tempFont = new Font(originalFont.Name, originalFont.Size + 0.25f); // make bigger than original first, so we iterate shrinking
                     do
                     {
+                        Font larger = tempFont;
                         tempFont = new Font(tempFont.Name, tempFont.Size - 0.25f);
+                        larger.Dispose();
                         width = graphics.MeasureString(this.auxilliaryControl.Text, tempFont).Width;
                     }
                     while (width > this.auxilliaryControl.Width - 4); // width - 4 for trailing margin
+                    // The font fitted by the last update is this control's own and goes once replaced;
+                    // the original or inherited font stays.
+                    Font fitted = this.auxilliaryControl.Font;
                     this.auxilliaryControl.Font = tempFont;
+                    if (fitted != originalFont && fitted != Font)
+                        fitted.Dispose();
                     this.auxilliaryControl.Enabled = true;
                 }
                 else if(state == ViewState.STALE_DATA)
@@ -360,6 +367,8 @@ namespace ModbusCommander
             {
                 components.Dispose();
             }
+            if (disposing)
+                graphics.Dispose();
             base.Dispose(disposing);
         }
 

@@ -222,6 +222,7 @@ namespace ModbusCommander {
                     View.Description = editor.Description;
                     UpdateView();
                 }
+                editor.Dispose();
             };
             editExtraFieldsToolStripMenuItem.Click += (s, e) => {
                 KeyValueEditor editor = new KeyValueEditor();
@@ -232,6 +233,7 @@ namespace ModbusCommander {
                     View.AdditionalData = editor.Fields;
                     UpdateView();
                 }
+                editor.Dispose();
             };
             // Clicking the control's background or its label brings the parent form to the front.
             // A control with no parent form ignores the click.

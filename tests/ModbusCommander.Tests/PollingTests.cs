@@ -184,10 +184,11 @@ namespace ModbusCommander.Tests
 
                 Ui.Run(() => box.SelectedIndex = 1);
                 Ui.WaitFor(() => session.Device.HoldingRegisters[4], v => v == 1);
-                // A polled value is shown, not written back.
+                // A polled value is shown, not written back, and the view is not being edited.
                 session.Device.HoldingRegisters[4] = 0;
                 Ui.WaitFor(() => box.Text, t => t == "Off");
                 Assert.Equal(1, writes);
+                Assert.Equal(RegisterViewControl.ViewState.NORMAL, Ui.Run(() => ((RegisterViewControl)Session.ControlOf(form, 0)).State));
             }
         }
 
