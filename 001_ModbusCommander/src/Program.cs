@@ -141,10 +141,10 @@ namespace ModbusCommander
                 Error(e, false);
             }
 
-            firstRun = true;
-
             while (true)
             {
+                firstRun = true;
+
                 /* Create the main form and load its settings.  If Modbus Commander is being 
                  * executed in a non-graphical mode, then change to that mode and exit.
                  * 
@@ -177,7 +177,13 @@ namespace ModbusCommander
                             program.MainForm.OpenWorkspace(args[0]);
                         else
                         {
+                            // Windows gives a windowed program no console of its own; elsewhere
+                            // it writes to the terminal it was started from.
+                            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                InitConsoleHandles();
                             RunCLI(program, args);
+                            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                ReleaseConsoleHandles();
                             return;
                         }
                     }
@@ -321,9 +327,8 @@ namespace ModbusCommander
 
             try
             {
-                Stream crashFile = System.IO.File.Open(fileName, FileMode.Create, FileAccess.Write);
-                LogException(crashFile, e);
-                crashFile.Close();
+                using (Stream crashFile = System.IO.File.Open(fileName, FileMode.Create, FileAccess.Write))
+                    LogException(crashFile, e);
 
                 message = "Technical details of the error have been saved to " + fileName + ".";
             }

@@ -117,7 +117,7 @@ namespace ModbusCommander
 		public static SaveFile Load(string filename)
 		{
 			// FileMode.Open throws if the file does not exist.
-			using (FileStream stream = new FileStream(filename, FileMode.Open))
+			using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
 				return Load(stream);
 		}
 

@@ -288,9 +288,9 @@ namespace ModbusCommander
             else
             {
                 DataContractSerializer serializer = new DataContractSerializer(typeof(SettingsFile), serializationTypes, int.MaxValue, false, false, null, new AllowAllContractResolver());
-                Stream f = new FileStream(filePath, FileMode.Open);
-                SettingsFile settingsFile = (SettingsFile)serializer.ReadObject(f);
-                f.Close();
+                SettingsFile settingsFile;
+                using (Stream f = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                    settingsFile = (SettingsFile)serializer.ReadObject(f);
                 // assign this to the singleton instance
                 instance = settingsFile;
 

@@ -45,6 +45,7 @@ namespace ModbusCommander
 		/// Holds true while a read is in progress
 		/// </summary>
 		private bool reading = false;
+		private readonly object readingLock = new object();
 
 		/// <summary>
 		/// Is the modbus slave supporting the write multiple registers command
@@ -235,10 +236,13 @@ namespace ModbusCommander
 		/// <remarks>This method does not update the user interface. Use UpdateData( DataBlockCollection block) to do so once finished reading</remarks>
 		private void BlockingRead(BackgroundWorker worker, RegisterBlockDefinitionCollection registers, DataBlockCollection data)
 		{
-			if (reading == true) // Protect against multiple threads
-				return;
+			lock (readingLock) // Protect against multiple threads: the check and the set are one step
+			{
+				if (reading == true)
+					return;
 
-			reading = true;
+				reading = true;
+			}
 
 			foreach (RegisterBlockDefinition block in registers)
 			{
@@ -552,9 +556,9 @@ namespace ModbusCommander
 					// The last address is Address + Length - 1; a block of 10 at 100 names 100 and
 					// 109 before conversion.
 					if (block.Length > 1)
-						result += "\r\nSome or all of the registers between addresses " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address, 3) + " and " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address + block.Length - 1, 3) + " are not valid for this device.";
+						result += "\r\nSome or all of the registers between addresses " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address, block.FunctionCode) + " and " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address + block.Length - 1, block.FunctionCode) + " are not valid for this device.";
 					else
-						result += "\r\nThe register address " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address, 3) + " is not valid on this device.";
+						result += "\r\nThe register address " + RegisterBlockDefinition.ModbusRegisterAddress(block.Address, block.FunctionCode) + " is not valid on this device.";
 
 					break;
 				case 03:

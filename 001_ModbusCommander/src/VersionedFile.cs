@@ -25,15 +25,14 @@ namespace ModbusCommander
 				string result = null;
 
 				// Every sibling of the per-version data folder is searched; if several hold the
-				// file, the last one enumerated wins, and that order is not tied to name or
-				// version.
+				// file, the most recently written copy wins.
 				DirectoryInfo[] subdirs = new DirectoryInfo(dir).Parent.GetDirectories("*", SearchOption.TopDirectoryOnly);
 
 				foreach (DirectoryInfo subdir in subdirs)
 				{
 					string path = subdir.FullName + "/" + name;
 
-					if (File.Exists(path))
+					if (File.Exists(path) && (result == null || File.GetLastWriteTimeUtc(path) > File.GetLastWriteTimeUtc(result)))
 					{
 						result = path;
 					}

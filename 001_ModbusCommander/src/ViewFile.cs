@@ -103,7 +103,7 @@ namespace ModbusCommander
                                                  null,
                                                  new AllowAllContractResolver());
 
-            using (var stream = new FileStream(filename, FileMode.Open))
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 return (ViewFile)xml.ReadObject(stream);
             }
