@@ -367,8 +367,6 @@ namespace ModbusCommander
             {
                 components.Dispose();
             }
-            if (disposing)
-                graphics.Dispose();
             base.Dispose(disposing);
         }
 
