@@ -38,13 +38,13 @@ namespace ModbusCommander
                 // Modicon gives each function code its own 5-digit range; any other function code
                 // falls back to a plain decimal number.
                 case FormatType.Modicon:
-                    if (functionCode == (byte)1)
+                    if (functionCode == RegisterType.Coil)
                         return address.ToString("D5");
-                    else if (functionCode == (byte)2)
+                    else if (functionCode == RegisterType.DiscreteInput)
                         return (10000 + address).ToString("D5");
-                    else if (functionCode == (byte)3)
+                    else if (functionCode == RegisterType.HoldingRegister)
                         return (40000 + address).ToString("D5");
-                    else if (functionCode == (byte)4)
+                    else if (functionCode == RegisterType.InputRegister)
                         return (30000 + address).ToString("D5");
                     else
                         return address.ToString("D");

@@ -11,12 +11,12 @@ namespace ModbusCommander
         /// <summary>
         /// Default Constructor
         /// </summary>
-        public RegisterDefinition() : this(0, 3) { }
+        public RegisterDefinition() : this(0, RegisterType.HoldingRegister) { }
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public RegisterDefinition(ushort address, byte functionCode = 3)
+        public RegisterDefinition(ushort address, byte functionCode = RegisterType.HoldingRegister)
             : base(address, 1, functionCode) { }
     }
 }

@@ -65,7 +65,7 @@ namespace ModbusCommander
                     // 1.
                     byte f = (byte)(index + 1);
                     OnRegisterFunctionChanged(f);
-                    if (f < 3)
+                    if (f < RegisterType.HoldingRegister)
                         OnRegisterLengthChange(1);
                     UpdateView();
                     FireDefinitionChanged();

@@ -280,15 +280,15 @@ namespace ModbusCommander
 						ushort[] read_data;
 						// Codes 3 and 4 return registers; codes 1 and 2 return bits, stored as 0
 						// or 1 so every block yields ushort values.
-						if(subBlock.FunctionCode == 3) // Read Holding Registers
+						if(subBlock.FunctionCode == RegisterType.HoldingRegister) // Read Holding Registers
 						{
 							read_data = modbusDelegate.ReadHoldingRegisters(subBlock.Address, subBlock.Length);
 						}
-						else if(subBlock.FunctionCode == 4) // Read Input Registers
+						else if(subBlock.FunctionCode == RegisterType.InputRegister) // Read Input Registers
 						{
 							read_data = modbusDelegate.ReadInputRegisters(subBlock.Address, subBlock.Length);
 						}
-						else if(subBlock.FunctionCode == 1) // Read Coils
+						else if(subBlock.FunctionCode == RegisterType.Coil) // Read Coils
 						{
 							bool[] coils = modbusDelegate.ReadCoils(subBlock.Address, subBlock.Length);
 							read_data = new ushort[coils.Length];
@@ -296,7 +296,7 @@ namespace ModbusCommander
 								read_data[i] = (ushort)(coils[i] ? 1 : 0);
 
 						}
-						else if(subBlock.FunctionCode == 2) // Read Inputs
+						else if(subBlock.FunctionCode == RegisterType.DiscreteInput) // Read Inputs
 						{
 							bool[] inputs = modbusDelegate.ReadInputs(subBlock.Address, subBlock.Length);
 							read_data = new ushort[inputs.Length];
@@ -415,7 +415,7 @@ namespace ModbusCommander
 
 
 					// Execute write
-					if(write.Definition.FunctionCode == 1) // Write Coils
+					if(write.Definition.FunctionCode == RegisterType.Coil) // Write Coils
 					{
 						// Any non-zero value becomes true; coils are written from the same ushort
 						// array used for registers.
@@ -439,7 +439,7 @@ namespace ModbusCommander
 							}
 						}
 					}
-					else if(write.Definition.FunctionCode == 3) // Write Regsiters
+					else if(write.Definition.FunctionCode == RegisterType.HoldingRegister) // Write Regsiters
 					{
 
 						// Can we use a write multiple register statement or do we need to write individial registers
@@ -493,7 +493,7 @@ namespace ModbusCommander
 				{
 					// supportsWriteMultiple belongs to this form and is never set back to true, so
 					// every later write from the form goes straight to single writes.
-					if (se.SlaveExceptionCode == 1 && supportsWriteMultiple) // Exception code 01, Device does not support write multiple commands
+					if (se.SlaveExceptionCode == (byte)Modbus.ModbusExceptionCodes.ILLEGAL_FUNCTION && supportsWriteMultiple) // Exception code 01, Device does not support write multiple commands
 					{
 						// Switch to write individual coil/register for each value
 						supportsWriteMultiple = false;

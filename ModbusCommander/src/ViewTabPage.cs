@@ -111,7 +111,7 @@ namespace ModbusCommander
 
 			ushort lastOffset = 0;
 			ushort lastLength = 1;
-			byte lastFC = 3;
+			byte lastFC = RegisterType.HoldingRegister;
 			GenericViewEncoder encoder = null;
 			
 			// Locate the most recent view to add

@@ -67,7 +67,7 @@ namespace ModbusCommander.Modbus
             {
                 // Exception code 11 is the Modbus gateway "target device failed to respond" code.
                 // It is raised as a TimeoutException so callers treat it like a missed reply.
-                if (e.SlaveExceptionCode == 11)
+                if (e.SlaveExceptionCode == (byte)ModbusExceptionCodes.GATEWAY_TARGET_DEVICE_FAILED_TO_RESPOND)
                 {
                     throw new TimeoutException("A gateway reported that it timed out while waiting for the modbus device to respond.", e);
                 }

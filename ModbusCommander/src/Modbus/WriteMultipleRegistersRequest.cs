@@ -68,7 +68,7 @@ namespace ModbusCommander.Modbus
             {
                 // Code 11 means a gateway got no answer from the target device, so it is reported
                 // as a TimeoutException and not as a device error.
-                if (e.SlaveExceptionCode == 11)
+                if (e.SlaveExceptionCode == (byte)ModbusExceptionCodes.GATEWAY_TARGET_DEVICE_FAILED_TO_RESPOND)
                 {
                     throw new TimeoutException("A gateway reported that it timed out while waiting for the modbus device to respond.", e);
                 }
