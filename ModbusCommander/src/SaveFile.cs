@@ -95,12 +95,11 @@ namespace ModbusCommander
 		/// <param name="file">The save file to save</param>
 		public static void Save(string filename, SaveFile file)
 		{
-			string path = filename;
 			XmlWriterSettings settings = new XmlWriterSettings();
 			settings.Indent = true;
 
 			// Open file for write
-			using (XmlWriter w = XmlWriter.Create(path, settings))
+			using (XmlWriter w = XmlWriter.Create(filename, settings))
 			{
 				// int.MaxValue removes the object count limit. Load must use the same resolver so
 				// that the written type names can be read back.

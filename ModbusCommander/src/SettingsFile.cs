@@ -227,9 +227,7 @@ namespace ModbusCommander
         public T GetAdditionalSetting<T>(string key, T defaultValue = default(T))
         {
             object output;
-            bool status = AdditionalSettings.TryGetValue(key, out output);
-
-            if (status == true)
+            if (AdditionalSettings.TryGetValue(key, out output))
             {
                 // This is a direct cast, so a stored value of a different type throws
                 // InvalidCastException. A boxed int, for instance, cannot be read back as long.
@@ -256,10 +254,9 @@ namespace ModbusCommander
             {
                 Directory.CreateDirectory(Directory.GetParent(filePath).FullName);
             }
-            string writeFile = filePath;
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
-            using (XmlWriter writer = XmlWriter.Create(writeFile, settings))
+            using (XmlWriter writer = XmlWriter.Create(filePath, settings))
             {
                 // Load must build the serializer with the same known types and resolver, or files
                 // written here will not read back.

@@ -156,8 +156,7 @@ namespace ModbusCommander
 			// them.
 			foreach (View v in viewGroup)
 			{
-				RegisterBlockDefinition[] r = v.RequiredRegisters();
-				foreach (RegisterBlockDefinition block in r)
+				foreach (RegisterBlockDefinition block in v.RequiredRegisters())
 					blocks.Add(block);
 			}
 

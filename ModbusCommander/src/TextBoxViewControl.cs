@@ -325,7 +325,7 @@ namespace ModbusCommander
                     {
                         // This keeps the right edge fixed as the TextChanged handler does, but in
                         // DPI-scaled units.
-                        int sizeDiff = auxilliaryControl.Width - DpiExtension.ScaleX(this, boxWidth); ;
+                        int sizeDiff = auxilliaryControl.Width - DpiExtension.ScaleX(this, boxWidth);
                         auxilliaryControl.Location = new Point(auxilliaryControl.Location.X + sizeDiff, auxilliaryControl.Location.Y);
                         auxilliaryControl.Size = new Size(DpiExtension.ScaleX(this, boxWidth), DpiExtension.ScaleY(this, 20));
                     }

@@ -84,9 +84,7 @@ namespace ModbusCommander
 			width = width + DpiExtension.ScaleX(this, 5);
 
 			// Extend Size
-			int slack_x = 0;
-			int slack_y = 0;
-			this.Size = new Size((width + slack_x * 2), (height + slack_y + slack_x * 2));
+			this.Size = new Size(width, height);
 
 		}
 

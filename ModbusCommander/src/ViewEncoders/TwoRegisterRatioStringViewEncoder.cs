@@ -24,7 +24,7 @@ namespace ModbusCommander.ViewEncoders
         protected override string Decode(ushort[] data, int offset, int length)
         {
             if (length < 2)
-                throw new FormatException("Two-register ratios must be at least 32-bits long."); ;
+                throw new FormatException("Two-register ratios must be at least 32-bits long.");
             byte[] fullBytes = new byte[length * 2];
             for (int i = 0; i < fullBytes.Length; i += 2)
             {
