@@ -40,7 +40,7 @@ namespace ModbusCommander
                     EncodeRegisterChange(auxilliaryControl.Text);
                 }
             };
-            auxilliaryControl.DrawItem += cbxDesign_DrawItem;
+            auxilliaryControl.DrawItem += auxilliaryControl_DrawItem;
             auxilliaryControl.GotFocus += FocusForm;
             editWidthTextBox.KeyUp += HideOnEnter;
             editWidthTextBox.Click += (s, e) => { editWidthTextBox.SelectAll(); };
@@ -162,7 +162,7 @@ namespace ModbusCommander
         /// Items are drawn at the bottom-right of their bounds (Far on both axes). Index -1 draws
         /// only the background.
         /// </summary>
-        private void cbxDesign_DrawItem(object sender, DrawItemEventArgs e) {
+        private void auxilliaryControl_DrawItem(object sender, DrawItemEventArgs e) {
             ComboBox cbx = sender as ComboBox;
             if (cbx != null) {
                 // Always draw the background

@@ -20,7 +20,7 @@ namespace ModbusCommander
         private static Bitmap activity, success, failure;
 
         private System.Windows.Forms.Label statusLabel;
-        private System.Windows.Forms.Label cursorLabel;
+        private System.Windows.Forms.Label iconLabel;
         private System.Windows.Forms.Label textLabel;
 
         public RegisterBlockDefinition RegisterBlock
@@ -74,13 +74,13 @@ namespace ModbusCommander
         {
             // Resource names are looked up in the entry assembly. A failure is only written to the
             // console.
-            Assembly myself = Assembly.GetEntryAssembly();
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
 
             try
             {
-                activity = new Bitmap(myself.GetManifestResourceStream("ModbusCommander.Resources.arrow_rotate_clockwise.png"));
-                success = new Bitmap(myself.GetManifestResourceStream("ModbusCommander.Resources.accept.png"));
-                failure = new Bitmap(myself.GetManifestResourceStream("ModbusCommander.Resources.exclamation.png"));
+                activity = new Bitmap(entryAssembly.GetManifestResourceStream("ModbusCommander.Resources.arrow_rotate_clockwise.png"));
+                success = new Bitmap(entryAssembly.GetManifestResourceStream("ModbusCommander.Resources.accept.png"));
+                failure = new Bitmap(entryAssembly.GetManifestResourceStream("ModbusCommander.Resources.exclamation.png"));
             }
             catch (Exception e)
             {
@@ -99,7 +99,7 @@ namespace ModbusCommander
             /* Set status first to quickly clear previous errors */
 
             statusLabel.Text = "";
-            cursorLabel.Image = null;
+            iconLabel.Image = null;
 
             /* Check for any status message in regards to our reading process */
 
@@ -122,27 +122,27 @@ namespace ModbusCommander
 
             if ((state.CurrentlyReading || state.CurrentlyWriting))
             {
-                cursorLabel.Image = null;
+                iconLabel.Image = null;
             }
             else if (state.PreviousWriteException != null)
             {
-                cursorLabel.Image = failure;
-                toolTip.SetToolTip(cursorLabel, state.PreviousWriteException.Message);
+                iconLabel.Image = failure;
+                toolTip.SetToolTip(iconLabel, state.PreviousWriteException.Message);
             }
             else if (state.PreviousReadException != null)
             {
-                cursorLabel.Image = failure;
-                toolTip.SetToolTip(cursorLabel, state.PreviousReadException.Message);
+                iconLabel.Image = failure;
+                toolTip.SetToolTip(iconLabel, state.PreviousReadException.Message);
             }
             else if (state.Fresh)
             {
-                cursorLabel.Image = null;
-                toolTip.SetToolTip(cursorLabel, "");
+                iconLabel.Image = null;
+                toolTip.SetToolTip(iconLabel, "");
             }
             else
             {
-                cursorLabel.Image = success;
-                toolTip.SetToolTip(cursorLabel, "");
+                iconLabel.Image = success;
+                toolTip.SetToolTip(iconLabel, "");
             }
         }
 
@@ -202,7 +202,7 @@ namespace ModbusCommander
 		{
             this.statusLabel = new System.Windows.Forms.Label();
             this.textLabel = new System.Windows.Forms.Label();
-            this.cursorLabel = new System.Windows.Forms.Label();
+            this.iconLabel = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // statusLabel
@@ -224,21 +224,21 @@ namespace ModbusCommander
             this.textLabel.TabIndex = 2;
             this.textLabel.Text = "[0x100 to 0x200]";
             // 
-            // cursorLabel
+            // iconLabel
             // 
-            this.cursorLabel.Image = global::ModbusCommander.Properties.Resources.arrow_rotate_clockwise;
-            this.cursorLabel.Location = new System.Drawing.Point(96, 5);
-            this.cursorLabel.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
-            this.cursorLabel.Name = "cursorLabel";
-            this.cursorLabel.Size = new System.Drawing.Size(20, 20);
-            this.cursorLabel.TabIndex = 1;
+            this.iconLabel.Image = global::ModbusCommander.Properties.Resources.arrow_rotate_clockwise;
+            this.iconLabel.Location = new System.Drawing.Point(96, 5);
+            this.iconLabel.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
+            this.iconLabel.Name = "iconLabel";
+            this.iconLabel.Size = new System.Drawing.Size(20, 20);
+            this.iconLabel.TabIndex = 1;
             // 
             // RegisterBlockView
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.textLabel);
-            this.Controls.Add(this.cursorLabel);
+            this.Controls.Add(this.iconLabel);
             this.Controls.Add(this.statusLabel);
             this.Margin = new System.Windows.Forms.Padding(4);
             this.Name = "RegisterBlockView";

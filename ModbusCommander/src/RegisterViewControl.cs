@@ -63,9 +63,9 @@ namespace ModbusCommander
                     // Index + 1 is the function code, which relies on the menu order matching the
                     // item Tags 1–4. Codes 1 and 2, coil and discrete input, are forced to length
                     // 1.
-                    byte f = (byte)(index + 1);
-                    OnRegisterFunctionChanged(f);
-                    if (f < RegisterType.HoldingRegister)
+                    byte functionCode = (byte)(index + 1);
+                    OnRegisterFunctionChanged(functionCode);
+                    if (functionCode < RegisterType.HoldingRegister)
                         OnRegisterLengthChange(1);
                     UpdateView();
                     FireDefinitionChanged();
@@ -207,20 +207,17 @@ namespace ModbusCommander
                     // Lengths above the menu's 10 items leave no item checked.
                     if (view.Register.Length <= registerLengthToolStripMenuItem.DropDownItems.Count)
                     {
-                        ToolStripMenuItem sender = (ToolStripMenuItem)registerLengthToolStripMenuItem.DropDownItems[view.Register.Length - 1];
-                        sender.Checked = true;
+                        ((ToolStripMenuItem)registerLengthToolStripMenuItem.DropDownItems[view.Register.Length - 1]).Checked = true;
                     }
                 }
                 else
                 {
-                    ToolStripMenuItem sender = (ToolStripMenuItem)registerLengthToolStripMenuItem.DropDownItems[0];
-                    sender.Checked = true;
+                    ((ToolStripMenuItem)registerLengthToolStripMenuItem.DropDownItems[0]).Checked = true;
                     registerLengthToolStripMenuItem.Enabled = false;
                 }
 
                 // Function code − 1 indexes the function menu, which has items only for codes 1–4.
-                ToolStripMenuItem source = (ToolStripMenuItem)registerFunctionToolStripMenuItem.DropDownItems[view.Register.FunctionCode - 1];
-                source.Checked = true;
+                ((ToolStripMenuItem)registerFunctionToolStripMenuItem.DropDownItems[view.Register.FunctionCode - 1]).Checked = true;
 
                 registerAddressToolStripMenuItem.Visible = true;
                 registerLengthToolStripMenuItem.Visible = true;

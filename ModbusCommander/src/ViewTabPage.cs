@@ -151,7 +151,7 @@ namespace ModbusCommander
 			if (encoder == null)
 				encoder = new SignedDecimalStringViewEncoder();
 
-			View v1;
+			View view;
 
 			// Add expression
 			if (expression)
@@ -159,60 +159,60 @@ namespace ModbusCommander
 				// Prompt form
 				AddExpressionViewBox expressionBox = new AddExpressionViewBox(new ExpressionView("", location, encoder, "Unlabeled Expression"));
 				expressionBox.StartPosition = FormStartPosition.CenterParent;
-				DialogResult result1 = expressionBox.ShowDialog();
+				DialogResult result = expressionBox.ShowDialog();
 
 				// Cancel returns null, adds nothing and leaves lastViewAdded unchanged.
-				if (result1 == DialogResult.Cancel)
+				if (result == DialogResult.Cancel)
 					return null;
 
-				v1 = expressionBox.View;
+				view = expressionBox.View;
 			}
 			else if(encoder is ButtonViewEncoder)
 			{
 				// Buttons must be assigned to last register only, so the form is different...
 				AddButtonRegisterViewBox box = new AddButtonRegisterViewBox(new RegisterView(definition, location,encoder, "Unlabeled Register"));
 				box.StartPosition = FormStartPosition.CenterParent;
-				DialogResult result1 = box.ShowDialog();
+				DialogResult result = box.ShowDialog();
 
-				if (result1 == DialogResult.Cancel)
+				if (result == DialogResult.Cancel)
 					return null;
 
-				v1 = box.View;
+				view = box.View;
 			}
 			else if(encoder is BooleanViewEncoder)
 			{
 				// Booleans must be assigned to last output only, so the form is different...
 				AddCheckBoxRegisterViewBox box = new AddCheckBoxRegisterViewBox(new RegisterView(definition, location, encoder, "Unlabeled Register"));
 				box.StartPosition = FormStartPosition.CenterParent;
-				DialogResult result1 = box.ShowDialog();
+				DialogResult result = box.ShowDialog();
 
-				if (result1 == DialogResult.Cancel)
+				if (result == DialogResult.Cancel)
 					return null;
 
-				v1 = box.View;
+				view = box.View;
 			}
 			else
 			{
 				// register
 				AddRegisterViewBox form = new AddRegisterViewBox(new RegisterView(definition, location, encoder, "Unlabeled Register"));
 				form.StartPosition = FormStartPosition.CenterParent;
-				DialogResult result1 = form.ShowDialog();
+				DialogResult result = form.ShowDialog();
 
-				if (result1 == DialogResult.Cancel)
+				if (result == DialogResult.Cancel)
 					return null;
 
-				v1 = form.View;
+				view = form.View;
 			}
 
 			// Add to form
-			views.Add(v1);
+			views.Add(view);
 			// Only views made here set the defaults; views added through Add do not.
-			lastViewAdded = v1;
+			lastViewAdded = view;
 
 			// Pack
 			Pack();
 
-			return v1;
+			return view;
 		}
 
 		/// <summary>

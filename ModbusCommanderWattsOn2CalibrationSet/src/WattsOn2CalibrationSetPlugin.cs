@@ -48,42 +48,42 @@ namespace ModbusCommanderFenvatecDeviceAdvancedPlugin
 
         private void OpenXml(string name, ModbusCommanderApi api)
         {
-            Assembly _assembly = Assembly.GetAssembly(GetType());
+            Assembly assembly = Assembly.GetAssembly(GetType());
             // The resource name is the project's default namespace, the Maps folder and the file
             // name, so renaming the project or folder breaks loading.
             var path = PROJECT_NAME + ".Maps." + name + ".xml";
 
-            using (var maps = _assembly.GetManifestResourceStream(path))
+            using (var maps = assembly.GetManifestResourceStream(path))
             {
                 // The view is built while the resource stream is open because SaveFile.Load reads
                 // from it; the stream is disposed once the window has been handed over.
-                LockedViewForm view = new LockedViewForm();
+                LockedViewForm viewForm = new LockedViewForm();
 
                 SaveFile file = SaveFile.Load(maps);
 
                 foreach (ViewGroup grp in file.Data)
-                    view.ViewGroups.Add(grp);
+                    viewForm.ViewGroups.Add(grp);
 
                 // Optimization blocks
                 if (file.OptimizationBlocks != null)
                 {
                     foreach (RegisterBlockDefinition block in file.OptimizationBlocks)
-                        view.OptimizationBlocks.Add(block);
+                        viewForm.OptimizationBlocks.Add(block);
                 }
 
-                view.Text = Name + " " + name;
+                viewForm.Text = Name + " " + name;
                 // Cleared after filling so the freshly loaded map is not treated as having unsaved
                 // edits.
-                view.Changed = false;
+                viewForm.Changed = false;
                 // Locking comes after all groups and blocks are added, since the view is read-only
                 // afterwards.
-                view.Lock();
-                view.Pack(250, 100);
+                viewForm.Lock();
+                viewForm.Pack(250, 100);
 
-                view.Operation = name;
-                view.Plugin = this;
+                viewForm.Operation = name;
+                viewForm.Plugin = this;
 
-                api.AddWindow(view);
+                api.AddWindow(viewForm);
             }
         }
 	}
