@@ -194,10 +194,13 @@ namespace ModbusCommander.Tests
                 FixedViewForm form = session.Open(Session.Register(2, new SignedDecimalStringViewEncoder()));
                 foreach (string answer in new[] { "Cancel", "No" })
                 {
-                    Ui.Begin(() => form.Close());
+                    bool closeReturned = false;
+                    Ui.Begin(() => { form.Close(); closeReturned = true; });
                     Form question = Ui.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Text == form.Text && f.Visible), f => f != null);
                     Ui.Run(() => AllControls(question).OfType<Button>().First(b => b.Text == answer).PerformClick());
+                    // Under Mono the question hides before Close returns, so the test waits for both.
                     Ui.WaitFor(() => question.Visible, visible => !visible);
+                    Ui.WaitFor(() => closeReturned, returned => returned);
                     Assert.Equal(answer == "Cancel", Ui.Run(() => form.Visible));
                 }
             }
